@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+using DataNirvana.AppHelper;
+using DataNirvana.DomainModel;
+using DataNirvana.DomainModel.Document;
+
+namespace GarveVia.Code
+{
+	public static class ManageFeedback
+	{
+    public static string FeedbackUrl = PublishedFiles.RENRELIAAdminWebsiteURL + "/Code/LoadFeedback";
+
+    public static async Task<bool> UploadFeedback(FeedbackItem fi)
+    {
+      bool success = false;
+      try
+      {
+        FormUrlEncodedContent content = FeedbackItem.BuildParamsForURL(fi);
+        using (HttpClient client = new HttpClient())
+        {
+          HttpResponseMessage response = await client.PostAsync(FeedbackUrl, content);
+          var responseString = await response.Content.ReadAsStringAsync();
+          success = responseString.Equals("1");
+          if (success)
+          {
+            // A successful submission is itself recorded as a severity 1 error entry for upload.
+            ManageErrors.LogError(1, "Feedback submitted", null, typeof(ManageFeedback).Name, "UploadFeedback");
+          }
+        }
+
+      }
+      catch (Exception ex)
+      {
+        ManageErrors.LogError(9, "Problem posting the feedback content.", ex, typeof(ManageFeedback).Name, "UploadFeedback");
+      }
+      return success;
+    }
+
+    public static async Task<bool> SaveFeedback(FeedbackItem fi)
+    {
+      bool success = false;
+      try
+      {
+        List<FeedbackItem> feedbackList = new List<FeedbackItem>();
+
+        feedbackList = await AppIO.ReadFile<List<FeedbackItem>>(null, PublishedFiles.FeedbackFileName);
+
+        if (feedbackList == null)
+        {
+          feedbackList = new List<FeedbackItem>();
+        }
+        feedbackList.Add(fi);
+        // Read, append, write is not atomic; two overlapping calls can lose one item.
+        success = await AppIO.WriteFile(PublishedFiles.FeedbackFileName, feedbackList);
+      }
+      catch (Exception ex)
+      {
+        ManageErrors.LogError(3, "SaveFeedback - problem saving the feedback to a file.", ex, typeof(ManageFeedback).Name, "SaveFeedback");
+      }
+      return success;
+    }
+
+    public static async Task<bool> UploadAllSavedFeedback()
+    {
+      bool success = false;
+      try
+      {
+        bool connectivity = await AppHelper.CheckInternetConnection();
+        if (connectivity)
+        {
+          List<FeedbackItem> feedback = await AppIO.ReadFile<List<FeedbackItem>>(null, PublishedFiles.FeedbackFileName);
+          if (feedback != null)
+          {
+            success = true;
+            foreach (FeedbackItem fi in feedback)
+            {
+              // Every item is sent even after a failure, but one failure keeps the whole file, so
+              // items already sent are sent again next time.
+              bool temp = success;
+              bool temp2 = await UploadFeedback(fi);
+              success = temp && temp2;
+            }
+            if (success)
+            {
+              feedback.Clear();
+              bool temp = await AppIO.WriteFile(PublishedFiles.FeedbackFileName, feedback);
+              success = temp;
+            }
+          }
+          else
+          {
+            // No feedback file means nothing is pending, which counts as success.
+            success = true;
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        ManageErrors.LogError(3, "UploadAllSavedFeedback - problem uploading or retrieving the feedback from the file.", ex, typeof(ManageFeedback).Name, "UploadAllSavedFeedback");
+      }
+      return success;
+    }
+  }
+}

@@ -1,0 +1,16 @@
+using DataNirvana.DomainModel.Document;
+using GarveVia.Code;
+
+namespace GarveVia.Layout
+{
+    /// <summary>
+    /// Full resources list page; it starts only an upload in the background and never a download.
+    /// </summary>
+    public class ListResources : DocumentList
+    {
+        public ListResources() : base(WebDocType.Resources, true, true)
+        {
+            ManageContent.ManageBackgroundUploadsAndDownloads(false, false, true);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using DataNirvana.DomainModel.Document;
+using GarveVia.Code;
+
+namespace GarveVia.Layout
+{
+    /// <summary>
+    /// Full standards list page; it starts only an upload in the background and never a download.
+    /// </summary>
+    public class ListStandards : DocumentList
+    {
+        public ListStandards() : base(WebDocType.Standards, true, true)
+        {
+            ManageContent.ManageBackgroundUploadsAndDownloads(false, false, true);
+        }
+    }
+}
