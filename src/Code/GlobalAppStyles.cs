@@ -74,6 +74,7 @@ namespace GarveVia.Code
 		public static Color GreyStatic = Color.FromRgb(125, 125, 125);
 		public static Color GreyMedium = Color.FromRgb(200, 200, 200);
 		public static Color GreyLight = Color.FromRgb(220, 220, 220);
+		public static Color ColourAccent3 = Color.FromRgb(125, 125, 125);
 		public static Color GreyVeryLight = Color.FromRgb(235, 235, 235);
 		public static Color Sand = Color.FromRgb(246, 241, 212);
 		/// <summary>
@@ -932,10 +933,10 @@ namespace GarveVia.Code
 				Style objStyleHamburgerMenuList = new Style(typeof(AbsoluteLayout))
 				{
 					Setters = {
-                    new Setter {Property = Layout.PaddingProperty, Value = 0},
-						new Setter {Property = Layout.MarginProperty, Value = 0},
-						new Setter {Property = Layout.HorizontalOptionsProperty, Value = LayoutOptions.Start},
-						new Setter {Property = Layout.VerticalOptionsProperty, Value = LayoutOptions.Start}
+                    new Setter {Property = Xamarin.Forms.Layout.PaddingProperty, Value = 0},
+						new Setter {Property = Xamarin.Forms.Layout.MarginProperty, Value = 0},
+						new Setter {Property = Xamarin.Forms.Layout.HorizontalOptionsProperty, Value = LayoutOptions.Start},
+						new Setter {Property = Xamarin.Forms.Layout.VerticalOptionsProperty, Value = LayoutOptions.Start}
 					}
 				};
 				ReturnStyles.Add("HamburgerMenuList", objStyleHamburgerMenuList);

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using DataNirvana.AppHelper;
 using DataNirvana.DomainModel;
 using DataNirvana.DomainModel.Document;
-using DataNirvana.DomainModel.Menu;
 using GarveVia.Layout;
 using PCLStorage;
 using SkiaSharp.Views.Forms;

@@ -3,10 +3,9 @@ using System.IO;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Xamarin.Forms;
-using TalsaRo.AppHelper;
-using TalsaRo.DomainModel;
-using TalsaRo.DomainModel.Document;
-using ALREVIK.DomainModel;
+using DataNirvana.AppHelper;
+using DataNirvana.DomainModel;
+using DataNirvana.DomainModel.Document;
 using PCLStorage;
 using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
@@ -85,7 +84,7 @@ namespace GarveVia.Code
 		//Checks that the two given lists of web docs are, essentially, the same.  Returns false if just the 'date uploaded' has changed
 		//...this scenario is considered 'not significent' and the later 'LoadNewVersionsInBackground' will take care of it.
 		//if we return true then the homeview will be updated (and new RENRELIAMenuviews will be created).
-		public static bool CheckForChanges(List<TalsaRo.DomainModel.Document.WebDoc> newList, List<TalsaRo.DomainModel.Document.WebDoc> oldList) {
+		public static bool CheckForChanges(List<DataNirvana.DomainModel.Document.WebDoc> newList, List<DataNirvana.DomainModel.Document.WebDoc> oldList) {
 			bool changes = false;
 			// Any null list, including both being null, counts as a change, so the menus are
 			// always rebuilt after a first load.
@@ -417,7 +416,7 @@ namespace GarveVia.Code
 			// GetWebDocVersion never returns null, so an unknown id falls through to the language
 			// of a blank version.
 			if (wd != null) {
-				res = TalsaRo.AppHelper.LangHelper.LanguageIsRightToLeft(wd.Language);
+				res = DataNirvana.AppHelper.LangHelper.LanguageIsRightToLeft(wd.Language);
 			}
 			return res;
 		}
@@ -900,7 +899,7 @@ namespace GarveVia.Code
 
 		//runs the background downloads (directory listing and documents) and uploads (feedback and errors).
 		//the number of page accesses is counted so uploads are only done every few page accesses.
-		public static async void ManageBackgroundUploadsAndDownloads(bool doDownloadDirectory, bool doDownloadDocuments, bool doUpload, bool showWhizzer) {
+		public static async void ManageBackgroundUploadsAndDownloads(bool doDownloadDirectory, bool doDownloadDocuments, bool doUpload, bool showWhizzer = false) {
 			try {
 				// Every call counts as a page access, including calls that upload or download
 				// nothing.

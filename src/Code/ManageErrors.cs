@@ -14,6 +14,7 @@ namespace GarveVia.Code
   public static class ManageErrors
   {
     public static string ErrorUrl = PublishedFiles.RENRELIAAdminWebsiteURL + "/Code/LoadError";
+    public enum LogLevel { App = 5, Error = 7, Critical = 10 }
 
     public static List<AppError> TempErrors = new List<AppError>();
 

@@ -99,7 +99,7 @@ namespace GarveVia.Code
                     //Inform of new view - added 31Oct2020
                     Layout.Default.ShowView();
                 }
-                else if (AppHelper.CurrentContentStatus != Document.ContentStatus.Mock)
+                else if (AppHelper.CurrentContentStatus != DataNirvana.DomainModel.Document.ContentStatus.Mock)
                 {
                     //Display document
                     Layout.Default.MainContent.Content = new Layout.DocumentViewer(tempPID, tempSID);

@@ -151,7 +151,7 @@ namespace GarveVia.Code
                     // web fetch is skipped.
                     svt = StartupViewType.Search;
 
-                    ManageContent.ManageBackgroundDownloads(BoolDownloadNewVersion: true, BoolFetchWeb: false, BoolFetchFile: true);
+                    ManageContent.ManageBackgroundDownloads(true, false, true);
                 }
             }
             catch (Exception ex)

@@ -114,7 +114,7 @@ namespace GarveVia.Code
                 //note imw value passed in below
                 int textw = AppHelper.GetViewWidth(0);
                 int descw = AppHelper.GetViewWidth(imw);
-                if (docType == WebDocType.TrainingSession || docType==WebDocType.ElectionInfo)
+                if (docType == WebDocType.Training || docType==WebDocType.ElectionInfo)
                 {
                     imw = 18;
                     textw = AppHelper.GetViewWidth(imw);
@@ -160,7 +160,7 @@ namespace GarveVia.Code
                 }
                 // Training and election titles get an icon beside them. Other types put the bare
                 // label in the row, so titleImage is never added there.
-                if (docType == WebDocType.TrainingSession || docType == WebDocType.ElectionInfo)
+                if (docType == WebDocType.Training || docType == WebDocType.ElectionInfo)
                 {
                     StackLayout pinWithText = new StackLayout()
                     { Orientation = StackOrientation.Horizontal }; // Fill VerticalOptions and no HorizontalOptions/WidthRequest  
@@ -215,7 +215,7 @@ namespace GarveVia.Code
             var imageManager = new ManageImages();
             //image from the parent RENRELIA document for doc in the background or image from title below...
             string titleBarIm = "";
-            if (docType == WebDocType.TrainingSession || docType == WebDocType.ElectionInfo)
+            if (docType == WebDocType.Training || docType == WebDocType.ElectionInfo)
             {
                 // A version with no matching web document will throw here, and no handler in this
                 // method catches it.
@@ -231,7 +231,7 @@ namespace GarveVia.Code
                 {
                     foreach (WebDoc doc in AppHelper.AllWebDocuments)
                     {
-                        if (doc.DocumentType == WebDocType.Profile && doc.OrganisationID == webdoc.OrganisationID)
+                        if (doc.DocumentType == WebDocType.Organisation && doc.OrganisationID == webdoc.OrganisationID)
                         {
                             titleBarIm = doc.Image;
                             break;
@@ -292,7 +292,7 @@ namespace GarveVia.Code
                 var wdv = ManageContent.GetWebDocVersion(this.WebDocVersionID);
                 IFolder folder = await PCLStorage.FileSystem.Current.LocalStorage.GetFolderAsync(AppIO.AppFolder);
                 IFolder subFolder = null;
-                if (docType == WebDocType.TrainingSession || docType == WebDocType.ElectionInfo)
+                if (docType == WebDocType.Training || docType == WebDocType.ElectionInfo)
                 {
                     if (await folder.CheckExistsAsync(WebDocVersionID.ToString()) == ExistenceCheckResult.FolderExists)
                     {
@@ -354,7 +354,7 @@ namespace GarveVia.Code
                 descriptionLabel.WidthRequest = descWidth;
                 string titleImage = "";
                 //image from the parent RENRELIA document for doc in the background or image from title below...
-                if (docType == WebDocType.TrainingSession || docType == WebDocType.ElectionInfo)
+                if (docType == WebDocType.Training || docType == WebDocType.ElectionInfo)
                 {
                     var webdoc = ManageContent.GetWebDoc(wdv.DocID);
                     // A favicon on the document itself is used only when no large preview was
@@ -367,7 +367,7 @@ namespace GarveVia.Code
                     {
                         foreach (WebDoc doc in AppHelper.AllWebDocuments)
                         {
-                            if (doc.DocumentType == WebDocType.Profile && doc.OrganisationID == webdoc.OrganisationID)
+                            if (doc.DocumentType == WebDocType.Organisation && doc.OrganisationID == webdoc.OrganisationID)
                             {
                                 titleImage = doc.Image;
                                 break;

@@ -59,7 +59,7 @@ namespace GarveVia.Code
                             int.TryParse(sections[3], out ccId);
                             // A SeeAlso link to a version that is not downloaded remembers the
                             // content ID and drills down to download it first.
-                            if ((isseealso) && (ManageContent.IsWebDocVersionDownloaded(versionNum) != DownloadStatus.Downloaded))
+                            if ((isseealso) && (ManageContent.IsWebDocVersionDownloaded(versionNum) != DownloadStatus.CompletlyDownloaded))
                             {
                                 ManageContent.WebDocContentIDToDisplayAfterDownload = ccId;
                                 DocumentList.DoDrillDown(ManageContent.GetWebDocVersion(versionNum).DocID, versionNum);
@@ -93,7 +93,7 @@ namespace GarveVia.Code
                             string vidstring = url.Substring(vidind + 10, 7);
                             int webDocVersionID = 0;
                             int.TryParse(vidstring, out webDocVersionID);
-                            if (ManageContent.IsWebDocVersionDownloaded(webDocVersionID) == DownloadStatus.Downloaded)
+                            if (ManageContent.IsWebDocVersionDownloaded(webDocVersionID) == DownloadStatus.CompletlyDownloaded)
                             {
                                 int ccId = GetParameter("ContentID", 7, url);
                                 ccId = GetContentID(ccId, url);

@@ -57,7 +57,7 @@ namespace GarveVia.Layout
         {
             // Allow pending navigating page methods to complete
             await Task.Delay(200);
-            GarveVia.Default.ShowView();
+            Default.ShowView();
         }
     }
 }

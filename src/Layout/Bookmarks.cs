@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DataNirvana.DomainModel.Document;
+using DataNirvana.DomainModel;
 using GarveVia.Code;
 using DataNirvana.AppHelper;
 using System.Threading.Tasks;

@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using GarveVia.Core.DataServices;
-using GarveVia.Core.DomainModels;
 using GarveVia;
 using GarveVia.Code;
 using PCLStorage;

@@ -10,7 +10,6 @@ using GarveVia.Code;
 using DataNirvana.DomainModel;
 using DataNirvana.AppHelper;
 using DataNirvana.DomainModel.Document;
-using DataNirvana.DomainModel.People;
 
 namespace GarveVia.Layout
 {
@@ -19,7 +18,7 @@ namespace GarveVia.Layout
 
         // variables
 
-        public WebDocType documentListType = WebDocType.Unsecure;  // unsecure = standards; other = resources, news, training  
+        public WebDocType documentListType = WebDocType.Standard;  // other = resources, news, training  
         protected List<RENRELIAMenuView> menuList;
 
         /// <summary>
@@ -31,7 +30,7 @@ namespace GarveVia.Layout
         /// <param name="wrapInScrollView"></param>
         /// <param name="maxLength"></param>
         /// <param name="reactIfUpdates"></param>
-        public DocumentList(WebDocType docType, bool showTitle, bool wrapInScrollView, int maxLength, bool reactIfUpdates)
+        public DocumentList(WebDocType docType, bool showTitle, bool wrapInScrollView, int maxLength = 0, bool reactIfUpdates = false)
         {
             documentListType = docType;
 
@@ -43,12 +42,12 @@ namespace GarveVia.Layout
             string titleAddition = null;
             bool subscribed = true;
 
-            if (documentListType == WebDocType.Unsecure)
+            if (documentListType == WebDocType.Standard)
             {
                 titleAddition = Lang.Txt_Standards;
                 menuList = AppHelper.ListStandards;
             }
-            else if (documentListType == WebDocType.Secure)
+            else if (documentListType == WebDocType.Resource)
             {
                 titleAddition = Lang.Txt_Resources;
                 menuList = AppHelper.ListResources;
@@ -211,13 +210,13 @@ namespace GarveVia.Layout
                 }
 
                 DownloadStatus status = ManageContent.IsWebDocVersionDownloaded(webDocVersionID);
-                if (status == DownloadStatus.DownloadedLatestVersion)
+                if (status == DownloadStatus.CompletlyDownloaded)
                 {
                     // document is already downloaded, so just show the document
                     Default.MainContent.Content = new DocumentViewer(webDocVersionID, 0);
                     return;
                 }
-                else if (status == DownloadStatus.AvailableOrNeedsUpdate)
+                else if (status == DownloadStatus.Partial)
                 {
                     // document needs to be downloaded for either the first time, or updated
                     try

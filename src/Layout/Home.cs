@@ -89,7 +89,7 @@ namespace GarveVia.Layout
 
                 // NEWS //
                 // 1
-                sl.Children.Add(new DocumentList(WebDocType.Standards, true, false, 0));
+                sl.Children.Add(new DocumentList(WebDocType.Standard, true, false, 0));
 
                 // 2
                 if (ManageSettings.GetSettingValue((int)SettingKey.News).SettingValue == 1)

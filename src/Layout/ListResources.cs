@@ -8,7 +8,7 @@ namespace GarveVia.Layout
     /// </summary>
     public class ListResources : DocumentList
     {
-        public ListResources() : base(WebDocType.Resources, true, true)
+        public ListResources() : base(WebDocType.Resource, true, true)
         {
             ManageContent.ManageBackgroundUploadsAndDownloads(false, false, true);
         }

@@ -8,7 +8,7 @@ namespace GarveVia.Layout
     /// </summary>
     public class ListStandards : DocumentList
     {
-        public ListStandards() : base(WebDocType.Standards, true, true)
+        public ListStandards() : base(WebDocType.Standard, true, true)
         {
             ManageContent.ManageBackgroundUploadsAndDownloads(false, false, true);
         }

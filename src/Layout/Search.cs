@@ -112,8 +112,8 @@ namespace GarveVia.Layout
 			// The line's index is captured so focus changes can recolour it.
 			int childIndex = sl.Children.Count - 1;
 
-			searchBox.Focused += (s, e) => ((sl.Children[childIndex] as BoxView).BackgroundColor = GlobalAppStyles.Turquoise);
-			searchBox.Unfocused += (s, e) => ((sl.Children[childIndex] as BoxView).BackgroundColor = GlobalAppStyles.SandDark);
+			searchBox.Focused += (s, e) => (sl.Children[childIndex] as BoxView).BackgroundColor = GlobalAppStyles.Turquoise;
+			searchBox.Unfocused += (s, e) => (sl.Children[childIndex] as BoxView).BackgroundColor = GlobalAppStyles.SandDark;
 
 			// ++ Organisation titles bar
 			sl.Children.Add(new BoxView { Style = GlobalAppStyles.AllStyles["HorizontalLine"], Margin = new Thickness(0, 6, 0, 0) });
@@ -537,7 +537,7 @@ namespace GarveVia.Layout
 						}
 
 						//black
-						if (ManageContent.IsWebDocVersionDownloaded(wdsr.VersionID) == DownloadStatus.OnDevice)
+						if (ManageContent.IsWebDocVersionDownloaded(wdsr.VersionID) == DownloadStatus.CompletlyDownloaded)
 						{
 							cell.Children.Add(new Label { Style = GlobalAppStyles.AllStyles["SearchResultsItem1"], Text = wdsr.SectionTitle, WidthRequest = viewWidth });
 							cell.Children.Add(new Label

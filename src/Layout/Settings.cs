@@ -21,6 +21,7 @@ namespace GarveVia.Layout
 		/// and cleared in finally.
 		/// </summary>
 		public static bool DeleteAllInProgress;
+		public const int ShowResources = 4, ShowMotivationalContent = 5, ShowTrainingContent = 6, GreenClockLogo = 10, CaptionFontLevel = 11;
 		public StackLayout SettingsLanguageLayout;
 		protected SwipeableStackLayout ViewContainer;
 
@@ -353,7 +354,7 @@ namespace GarveVia.Layout
 		{
 			if(highlight)
 			{
-				((SettingsLanguageLayout.Children[1] as BoxView).BackgroundColor = GlobalAppStyles.Turquoise);
+				(SettingsLanguageLayout.Children[1] as BoxView).BackgroundColor = GlobalAppStyles.Turquoise;
 			}else{				
 				(SettingsLanguageLayout.Children[1] as BoxView).BackgroundColor = GlobalAppStyles.SandDark;
 			}

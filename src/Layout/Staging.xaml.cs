@@ -70,7 +70,7 @@ namespace GarveVia.Layout
 
 			abl.Children.Add(backgroundScreenBox);
 
-			var docList = new DocumentList(WebDocType.Building, true, false, 0, false);
+			var docList = new DocumentList(WebDocType.Standard, true, false, 0, false);
 
 			// Fudge for screen rendering issue with iPhone 
 			// Need to specify the width else the screen won't render properly on orientation change
@@ -159,12 +159,12 @@ namespace GarveVia.Layout
 					if (svt == StartupViewType.TermsAndConditions)
 					{
 						// Take us to.....Welcome
-						GarveVia.Default.GoToAdditionalPage("Welcome", "GarveVia.Layout.Welcome");
+						Default.GoToAdditionalPage("Welcome", "GarveVia.Layout.Welcome");
 					}
 					else
 					{					
 						// Take us to......Home
-						GarveVia.Default.ShowView();
+						Default.ShowView();
 					}
 				}
 				catch (Exception ex)

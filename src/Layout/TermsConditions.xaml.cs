@@ -43,7 +43,7 @@ namespace GarveVia.Layout
 
             butNext.Clicked += (s, e) =>
             {
-                GarveVia.Default.GoHomeOrCheckForUpdates();
+                Default.GoHomeOrCheckForUpdates();
             };
 
             StackLayout sl = new StackLayout
