@@ -229,6 +229,12 @@ namespace GarveVia
                     Style = GlobalAppStyles.AllStyles["HeadingTitle"],
                     WidthRequest = icos
                 };
+                // In a document, tapping its title opens the document's contents.
+                var theTitleTap = new TapGestureRecognizer();
+                theTitleTap.Tapped += delegate (object s, EventArgs e) {
+                    if (CurrentContentStatus == ContentStatus.Document) { OnContentsClicked(s, e); }
+                };
+                PageTitle.GestureRecognizers.Add(theTitleTap);
 
                 #region BOOKMARK & SHARE ICONS
                 // BOOKMARK ICON

@@ -1,0 +1,200 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using GarveVia.Host;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GarveVia.Tests
+{
+    /// <summary>
+    /// One run of the real app on the phone stand-in, against a content server on a free local
+    /// port, with its storage in a temporary folder. The app's state is static, so every test
+    /// shares this one session and starts by going home.
+    /// </summary>
+    public class AppSession : IDisposable
+    {
+        public static readonly int Port;
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "garvevia-tests-" + Guid.NewGuid().ToString("N"));
+        public static string Storage => Path.Combine(Root, "storage");
+        public static string AppFolder => Path.Combine(Storage, "GarveVia");
+        public static string Content => Path.Combine(Root, "content");
+        public static string Store => Path.Combine(Root, "store");
+
+        static AppSession()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+        }
+
+        /// <summary>
+        /// The URLs and the storage are settings read once, when the app's classes load, so they
+        /// are set before any test runs.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void Settings()
+        {
+            Environment.SetEnvironmentVariable("GARVEVIA_SERVER_URL", "http://127.0.0.1:" + Port);
+            Environment.SetEnvironmentVariable("GARVEVIA_STORAGE", Storage);
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-GB");
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-GB");
+        }
+
+        public ContentServer.Server Server { get; private set; }
+        public Phone Phone { get; private set; }
+        public string FirstScreen { get; }
+
+        public AppSession()
+        {
+            CopyFolder(Path.Combine(AppContext.BaseDirectory, "content"), Content);
+            StartServer();
+            FirstScreen = Start();
+        }
+
+        /// <summary>
+        /// Starts the app as the phone does and returns its first screen after the splash.
+        /// </summary>
+        public string Start()
+        {
+            Phone = new Phone();
+            Phone.Start();
+            Phone.WaitUntil(() => !(Layout.Default.MainContent.Content is Layout.Staging), 30000);
+            Phone.Wait();
+            return Screen();
+        }
+
+        public void StartServer()
+        {
+            Server = new ContentServer.Server(Port, Content, Store);
+            Server.Start();
+        }
+
+        public void StopServer() => Server.Stop();
+
+        static void CopyFolder(string from, string to)
+        {
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+        }
+
+        public string Screen() => Phone.Screen();
+
+        public string Title => AppHelper.PageTitle.Text;
+
+        public bool PopupVisible => AppHelper.MenuPopUp.IsVisible;
+
+        public void Wait() => Phone.Wait();
+
+        public bool WaitFor(string text, int limitMs = 15000) => Phone.WaitUntil(() => Screen().Contains(text), limitMs);
+
+        /// <summary>
+        /// The number of the innermost thing on the screen whose text holds the given text.
+        /// </summary>
+        public int Find(string text)
+        {
+            string screen = Screen();
+            for (int n = Phone.TargetCount; n >= 1; n--)
+            {
+                if (TextOf(Phone.Target(n)).Contains(text)) return n;
+            }
+            throw new Xunit.Sdk.XunitException("Nothing to act on shows '" + text + "' in:\n" + screen);
+        }
+
+        static string TextOf(Element e)
+        {
+            switch (e)
+            {
+                case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text ?? "";
+                case Button b: return b.Text ?? "";
+                case InputView i: return (i as Entry)?.Placeholder ?? (i as Editor)?.Placeholder ?? "";
+                case SkiaSharp.Views.Forms.SKCanvasView c: return c.ClassId ?? "";
+            }
+            return string.Concat(((IElementController)e).LogicalChildren.Select(TextOf));
+        }
+
+        public void Tap(string text)
+        {
+            Phone.Tap(Find(text));
+            Wait();
+        }
+
+        public void TapIcon(string icon)
+        {
+            Match m = Regex.Match(Screen(), @"\[(\d+)\] " + Regex.Escape(icon));
+            Assert.True(m.Success, "no " + icon + " icon in:\n" + Screen());
+            Phone.Tap(int.Parse(m.Groups[1].Value));
+            Wait();
+        }
+
+        public void Type(string placeholder, string text)
+        {
+            Phone.Type(Find(placeholder), text);
+            Wait();
+        }
+
+        /// <summary>
+        /// Taps the web page's link whose text starts with the given text, as a finger would.
+        /// </summary>
+        public void Link(string text)
+        {
+            string screen = Screen();
+            Match m = Regex.Match(screen, @"\[link (\d+)\] " + Regex.Escape(text));
+            Assert.True(m.Success, "no link '" + text + "' in:\n" + screen);
+            Phone.Link(int.Parse(m.Groups[1].Value));
+            Wait();
+        }
+
+        public void Menu(string entry)
+        {
+            if (!PopupVisible) TapIcon("menu");
+            Tap(entry);
+        }
+
+        public void GoHome()
+        {
+            if (PopupVisible) AppHelper.MenuPopUp.Hide();
+            if (Screen().Contains("] back")) TapIcon("back");
+            if (Screen().Contains("] home")) TapIcon("home");
+        }
+
+        /// <summary>
+        /// Downloads a document from its list row unless it is on the device already.
+        /// </summary>
+        public void Download(string title)
+        {
+            GoHome();
+            Menu(title.Contains("Toolkit") ? "Resources" : "Standards");
+            Tap(title);
+            if (PopupVisible && Screen().Contains("(OK)"))
+            {
+                Tap("OK");
+                Assert.True(Phone.WaitUntil(() => Title == title && !PopupVisible, 20000), Screen());
+            }
+            Wait();
+        }
+
+        public void Dispose()
+        {
+            Server.Stop();
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+    }
+
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<AppSession>
+    {
+    }
+}
