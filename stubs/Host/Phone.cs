@@ -17,7 +17,12 @@ namespace GarveVia.Host
 {
     public class Phone
     {
-        public MainLoop Loop { get; private set; }
+        static MainLoop mainLoop;
+
+        /// <summary>
+        /// The process's main thread; an app started again in the same process keeps it.
+        /// </summary>
+        public MainLoop Loop => mainLoop;
         public App App { get; private set; }
 
         /// <summary>
@@ -33,7 +38,7 @@ namespace GarveVia.Host
         /// </summary>
         public void Start(int screenWidth = 400, int screenHeight = 800)
         {
-            Loop = new MainLoop();
+            mainLoop = mainLoop ?? new MainLoop();
             Loop.Enter();
             Device.PlatformServices = new PlatformServices(Loop);
             Device.Info = new PhoneDeviceInfo(new Size(screenWidth, screenHeight));

@@ -119,8 +119,10 @@ namespace GarveVia.Tests
             {
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text ?? "";
                 case Button b: return b.Text ?? "";
-                case InputView i: return (i as Entry)?.Placeholder ?? (i as Editor)?.Placeholder ?? "";
+                case Entry entry: return "input " + entry.Placeholder + " " + entry.Text;
+                case Editor editor: return "input " + editor.Placeholder + " " + editor.Text;
                 case SkiaSharp.Views.Forms.SKCanvasView c: return c.ClassId ?? "";
+                case Switch s: return "switch " + TextOf(((Layout<View>)s.Parent).Children[0]);
             }
             return string.Concat(((IElementController)e).LogicalChildren.Select(TextOf));
         }
@@ -157,8 +159,28 @@ namespace GarveVia.Tests
             Wait();
         }
 
+        /// <summary>
+        /// Sets the Settings page's switch of the given setting, through the Settings page.
+        /// </summary>
+        public void SetSwitch(string setting, bool on)
+        {
+            Menu("Settings");
+            Switch toggle = (Switch)Phone.Target(Find("switch " + setting));
+            if (toggle.IsToggled != on) Phone.Tap(Find("switch " + setting));
+            Wait();
+        }
+
+        public void DeleteAllContent()
+        {
+            Menu("Settings");
+            Tap("Delete");
+            Tap("OK");
+            Phone.WaitUntil(() => !Layout.Settings.DeleteAllInProgress);
+        }
+
         public void Menu(string entry)
         {
+            if (Screen().Contains("] back")) TapIcon("back");
             if (!PopupVisible) TapIcon("menu");
             Tap(entry);
         }
