@@ -353,13 +353,13 @@ namespace GarveVia.Code
         }
 
         /// <summary>
-        /// This only builds the list while SearchOrgs is null, so later calls keep the user's
+        /// This only builds the list while SearchOrgs is null or empty (as it is before the listing is read), so later calls keep the user's
         /// toggles. Every news organisation starts as included (1). Several news documents with the
         /// same organisation add duplicate keys, and lookups use only the first.
         /// </summary>
         public static void SetDefaultSearchOrganisationSettings()
         {
-            if (SearchOrgs == null)
+            if (SearchOrgs == null || SearchOrgs.Count == 0)
             {
                 SearchOrgs = new List<KeyValuePair<int, int>>();
 

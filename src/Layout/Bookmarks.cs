@@ -180,13 +180,12 @@ namespace GarveVia.Layout
 
 		protected static void OnTap(BookmarkItem bi)
 		{
-			// Title, IDs and viewer come from the same bookmark; the viewer is built from the IDs
-			// just stored.
+			// Title, IDs and viewer come from the same bookmark; the viewer sets the current
+			// version itself, so that a bookmark of another document loads that one's contents.
 			AppHelper.PageTitle.Text = ManageContent.GetWebDocVersion(bi.WebDocVersionID).Title;
 			AppHelper.CurrentWebDocContentID = bi.WebDocContentID;
-			AppHelper.CurrentWebDocVersionID = bi.WebDocVersionID;
 
-			Default.MainContent.Content = new DocumentViewer(AppHelper.CurrentWebDocVersionID, AppHelper.CurrentWebDocContentID);
+			Default.MainContent.Content = new DocumentViewer(bi.WebDocVersionID, AppHelper.CurrentWebDocContentID);
 
 		}
 	}

@@ -132,7 +132,7 @@ namespace GarveVia.Layout
                         (FeedbackSubjectLayout.Children[0] as EntryExtended).Text = "";
                         (FeedbackEmailLayout.Children[0] as EntryExtended).Text = "";
                         (FeedbackDescriptionLayout.Children[0] as EditorExtended).Text = "";
-                        selectedFeedbackTypeOption = "";
+                        SetSelectedFeedbackType("");
                     }
                 }
                 else

@@ -170,6 +170,32 @@ namespace GarveVia.Tests
             Wait();
         }
 
+        /// <summary>
+        /// The HTML of the web page on the screen.
+        /// </summary>
+        public string PageHtml()
+        {
+            Screen();
+            for (int n = 1; n <= Phone.TargetCount; n++)
+            {
+                if (Phone.Target(n) is WebView web) return ((HtmlWebViewSource)web.Source).Html;
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// Uploads wait until ten quiet seconds have passed since the last upload or error save
+        /// and a few pages have been opened; the list pages then upload.
+        /// </summary>
+        public void UploadInTheBackground()
+        {
+            GoHome();
+            Phone.WaitUntil(() => DateTime.Now.Subtract(Code.ManageContent.LastUpload).TotalSeconds > 11, 30000);
+            Menu("News");
+            Menu("Training");
+            Menu("Resources");
+        }
+
         public void DeleteAllContent()
         {
             Menu("Settings");
@@ -198,7 +224,7 @@ namespace GarveVia.Tests
         public void Download(string title)
         {
             GoHome();
-            Menu(title.Contains("Toolkit") ? "Resources" : "Standards");
+            Menu("Standards");
             Tap(title);
             if (PopupVisible && Screen().Contains("(OK)"))
             {

@@ -176,11 +176,15 @@ namespace GarveVia.Tests
             app.TapIcon("bookmark");
             app.Type("input", "read before the site visit");
             app.Tap("OK");
+            app.Download("Water Supply Standard");
             app.Menu("Bookmarks");
             Assert.Contains("Shelter Standard - Introduction", app.Screen());
             Assert.Contains("read before the site visit", app.Screen());
             app.Tap("read before the site visit");
             Assert.True(app.WaitFor("keeps families safe and dry"), app.Screen());
+            app.Link("›");
+            Assert.True(app.WaitFor("3.5 square metres"), app.Screen());
+            app.Link("‹");
             app.TapIcon("bookmark");
             Assert.Contains("read before the site visit", app.Screen());
             app.Type("read before the site visit", "edited note");
@@ -202,6 +206,161 @@ namespace GarveVia.Tests
             Assert.Equal("Shelter Standard - Covered living space", shared.Title);
             Assert.EndsWith("/ViewContent?DocID=1000011&VersionID=2000011&Lang=en&ContentID=3000112", shared.Url);
             Assert.Equal(shared.Url, Plugin.Share.CrossShare.Current.ClipboardText);
+        }
+    
+        [Fact]
+        public void Search_FindsOnlineHonoursTheFiltersAndSearchesOffline()
+        {
+            app.Download("Shelter Standard");
+            app.Menu("Search");
+            app.Type("input Search", "chlorine");
+            Assert.True(app.WaitFor("Search results (online)"), app.Screen());
+            Assert.Contains("Water quality", app.Screen());
+            // The result rows show their text in lower case.
+            Assert.Contains("water testing kits arrive", app.Screen());
+
+            app.Tap("News");
+            Assert.True(app.Phone.WaitUntil(() => !app.Screen().Contains("Water quality")), app.Screen());
+            Assert.Contains("water testing kits arrive", app.Screen());
+            app.Tap("renrelia_logo.png");
+            Assert.True(app.WaitFor("No search results found."), app.Screen());
+            app.Tap("All");
+            Assert.True(app.WaitFor("Water quality"), app.Screen());
+
+            app.StopServer();
+            try
+            {
+                app.Type("input Search", "ventilation");
+                Assert.True(app.WaitFor("Search results (offline)"), app.Screen());
+                Assert.Contains("Covered living space", app.Screen());
+                app.Tap("Covered living space");
+                Assert.True(app.WaitFor("3.5 square metres"), app.Screen());
+            }
+            finally
+            {
+                app.StartServer();
+            }
+        }
+
+        [Fact]
+        public void Settings_ChangeTheLanguageTheContrastAndDeleteTheContent()
+        {
+            app.Menu("Settings");
+            Assert.Contains("v 1.0.0.0", app.Screen());
+            app.Tap("English");
+            app.Tap("العربية");
+            try
+            {
+                app.Menu("About");
+                Assert.True(app.WaitFor("حول RENRELIA"), app.Screen());
+                Assert.Contains("dir=\"rtl\"", app.PageHtml());
+            }
+            finally
+            {
+                app.Menu("Settings");
+                app.Tap("العربية");
+                app.Tap("English");
+            }
+            app.Menu("About");
+            Assert.True(app.WaitFor("About RENRELIA"), app.Screen());
+
+            string styles = Path.Combine(AppSession.AppFolder, "styles", "site.min.css");
+            app.SetSwitch("High contrast colour scheme", true);
+            Assert.Contains("background:#000000", File.ReadAllText(styles));
+            app.SetSwitch("High contrast colour scheme", false);
+            Assert.Contains("background:#ffffff", File.ReadAllText(styles));
+
+            app.Download("Shelter Standard");
+            app.DeleteAllContent();
+            Assert.False(Directory.Exists(Path.Combine(AppSession.AppFolder, "2000011")));
+            Assert.Equal("[]", File.ReadAllText(Path.Combine(AppSession.AppFolder, "Downloads.json")));
+        }
+
+        [Fact]
+        public void Feedback_WarnsSendsAndSavesOfflineToUploadLater()
+        {
+            app.Menu("Feedback");
+            app.Tap("Send");
+            Assert.Contains("Missing details", app.Screen());
+            app.Tap("OK");
+
+            SendFeedback("Heat chapter");
+            Assert.True(app.WaitFor("Your feedback has been sent."), app.Screen());
+            Assert.Contains("Heat chapter", File.ReadAllText(Path.Combine(AppSession.Store, "feedback.jsonl")));
+            app.Tap("OK");
+
+            app.StopServer();
+            try
+            {
+                SendFeedback("Offline note");
+                Assert.True(app.WaitFor("saved and will be sent later"), app.Screen());
+                Assert.Contains("Offline note", File.ReadAllText(Path.Combine(AppSession.AppFolder, "Feedback.json")));
+            }
+            finally
+            {
+                app.StartServer();
+            }
+            app.UploadInTheBackground();
+            Assert.True(app.Phone.WaitUntil(() => File.ReadAllText(Path.Combine(AppSession.Store, "feedback.jsonl")).Contains("Offline note")), app.Screen());
+        }
+
+        void SendFeedback(string subject)
+        {
+            app.Tap("Feedback type");
+            app.Tap("Suggestion");
+            app.Type("input The subject", subject);
+            app.Type("input Your email", "field.officer@example.org");
+            app.Type("input Your message", "The new chapter helps.");
+            app.Tap("Send");
+        }
+
+        [Fact]
+        public void BackgroundSync_RedownloadsAChangedDocumentAndItsStylesheet()
+        {
+            app.Download("Shelter Standard");
+            string section = Path.Combine(AppSession.Content, "versions", "2000011", "3000113.html");
+            File.AppendAllText(section, "<p>Revised for hot seasons.</p>\n");
+            File.WriteAllText(Path.Combine(AppSession.Content, "styles", "Styles", "site_renrelia.min.css"), "body{color:#101010}h2,a{color:#0e918f}\n");
+            app.GoHome();
+            app.Menu("Check for updates");
+            Assert.True(app.Phone.WaitUntil(() => File.ReadAllText(Path.Combine(AppSession.AppFolder, "2000011", "3000113.html")).Contains("Revised")), app.Screen());
+            Assert.True(app.Phone.WaitUntil(() => File.ReadAllText(Path.Combine(AppSession.AppFolder, "styles", "site_renrelia.min.css")).Contains("#101010")));
+        }
+
+        [Fact]
+        public void Navigation_MenuEntriesIconsAndSwipes()
+        {
+            foreach ((string entry, string title) in new[] { ("Search", "Search"), ("Standards", "Standards"), ("Resources", "Resources"), ("News", "News"),
+                ("Training", "Training"), ("Bookmarks", "Bookmarks"), ("Settings", "Settings"), ("Feedback", "Feedback"), ("About", "About"), ("Check for updates", "Home"), ("Home", "Home") })
+            {
+                app.Menu(entry);
+                Assert.Equal(title, app.Title);
+                Assert.False(app.PopupVisible);
+            }
+            app.TapIcon("menu");
+            Assert.True(app.PopupVisible);
+            app.TapIcon("menu");
+            Assert.False(app.PopupVisible);
+            app.TapIcon("search");
+            Assert.Equal("Search", app.Title);
+            app.TapIcon("home");
+            Assert.Equal("Home", app.Title);
+
+            app.Menu("News");
+            app.Menu("Training");
+            app.Phone.Swipe("right", app.Find("Shelter planning course"));
+            app.Wait();
+            Assert.Equal("News", app.Title);
+        }
+
+        [Fact]
+        public void ErrorLog_IsWrittenAndUploaded()
+        {
+            Assert.True(app.Phone.WaitUntil(() => File.ReadAllText(Path.Combine(AppSession.AppFolder, "Errors.json")).Contains("\"Severity\"")));
+            app.UploadInTheBackground();
+            string deviceInfo = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("DeviceInfo"));
+            Assert.True(app.Phone.WaitUntil(() => File.Exists(Path.Combine(AppSession.Store, "errors.jsonl"))
+                && File.ReadAllText(Path.Combine(AppSession.Store, "errors.jsonl")).Contains(deviceInfo)), app.Screen());
         }
     }
 }
