@@ -116,7 +116,8 @@ namespace GarveVia.Host
                     return;
                 case WebView web:
                     sb.AppendLine(pad + Number(web) + "(web page)");
-                    sb.AppendLine(WebText(web, pad + "  "));
+                    string page = WebText(web, pad + "  ");
+                    if (page.Length > 0) sb.AppendLine(page);
                     return;
                 case SKCanvasView canvas:
                     if (HasGesture(canvas)) sb.AppendLine(pad + Number(canvas) + "(icon " + (canvas.ClassId ?? "") + ")");

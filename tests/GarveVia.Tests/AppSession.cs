@@ -196,6 +196,15 @@ namespace GarveVia.Tests
             Menu("Resources");
         }
 
+        /// <summary>
+        /// Waits for the app's task while the main loop runs, as the platform would.
+        /// </summary>
+        public T Run<T>(System.Threading.Tasks.Task<T> task)
+        {
+            Assert.True(Phone.WaitUntil(() => task.IsCompleted, 30000));
+            return task.Result;
+        }
+
         public void DeleteAllContent()
         {
             Menu("Settings");

@@ -362,5 +362,33 @@ namespace GarveVia.Tests
             Assert.True(app.Phone.WaitUntil(() => File.Exists(Path.Combine(AppSession.Store, "errors.jsonl"))
                 && File.ReadAllText(Path.Combine(AppSession.Store, "errors.jsonl")).Contains(deviceInfo)), app.Screen());
         }
+    
+        [Fact]
+        public void BookmarkAndShare_WarnInADocumentWithoutContents()
+        {
+            string storage = Path.Combine(AppSession.Root, "fresh-phone");
+            using (HostProcess first = new HostProcess(storage))
+            {
+                while (!File.Exists(Path.Combine(storage, "GarveVia", "Directory.json"))) first.Send("wait");
+                first.Tap("home");
+                first.Tap("Shelter Standard");
+                first.Tap(@"\(OK\)");
+                while (!first.Screen.Contains("keeps families safe and dry")) first.Send("wait");
+            }
+            File.Delete(Path.Combine(storage, "GarveVia", "2000011", "2000011_contents.json"));
+
+            using (HostProcess second = new HostProcess(storage))
+            {
+                Assert.Contains("Shelter Standard", second.Screen);
+                second.Tap("Shelter Standard");
+                Assert.DoesNotContain("keeps families safe and dry", second.Screen);
+                second.Tap("bookmark");
+                second.Tap(@"\(OK\)");
+                Assert.Contains("Open a section of a document before adding a bookmark.", second.Screen);
+                second.Tap(@"\(OK\)");
+                second.Tap("share");
+                Assert.Contains("Open a section of a document before sharing it.", second.Screen);
+            }
+        }
     }
 }
