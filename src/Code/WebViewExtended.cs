@@ -181,7 +181,7 @@ namespace GarveVia.Code
             int.TryParse(paramStr, out index);
             return index;
         }
-        public static DateTime lastSwipe = DateTime.Now;  //need this due to some issue on browsers with back button popping twice rapidly
+        public static DateTime lastSwipe = DateTime.MinValue;  //need this due to some issue on browsers with back button popping twice rapidly
         public static void HandlePanOrSwipe(double swipeAction)
         {
             // Swipes less than 500 ms apart are ignored, and a zero action does nothing.

@@ -248,9 +248,16 @@ namespace GarveVia.Tests
             app.Menu("Settings");
             Assert.Contains("v 1.0.0.0", app.Screen());
             app.Tap("English");
-            app.Tap("العربية");
+            app.Tap("Français");
             try
             {
+                app.Menu("Standards");
+                Assert.Contains("Norme Abri", app.Screen());
+                app.Menu("About");
+                Assert.True(app.WaitFor("À propos de RENRELIA"), app.Screen());
+                app.Menu("Settings");
+                app.Tap("Français");
+                app.Tap("العربية");
                 app.Menu("About");
                 Assert.True(app.WaitFor("حول RENRELIA"), app.Screen());
                 Assert.Contains("dir=\"rtl\"", app.PageHtml());
@@ -351,6 +358,14 @@ namespace GarveVia.Tests
             app.Phone.Swipe("right", app.Find("Shelter planning course"));
             app.Wait();
             Assert.Equal("News", app.Title);
+
+            app.Download("Shelter Standard");
+            int page = int.Parse(System.Text.RegularExpressions.Regex.Match(app.Screen(), @"\[(\d+)\] \(web page\)").Groups[1].Value);
+            app.Phone.Swipe("left", page);
+            Assert.True(app.WaitFor("3.5 square metres"), app.Screen());
+            System.Threading.Thread.Sleep(600); // swipes closer together count once
+            app.Phone.Swipe("right", page);
+            Assert.True(app.WaitFor("keeps families safe and dry"), app.Screen());
         }
 
         [Fact]
