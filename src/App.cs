@@ -39,5 +39,13 @@ namespace GarveVia
 
             MainPage = new Default();
         }
+
+        /// <summary>
+        /// When the app leaves the screen, its search filters are saved for the next start.
+        /// </summary>
+        protected override void OnSleep()
+        {
+            ManageSettings.PersistSearchSettings();
+        }
     }
 }

@@ -32,7 +32,7 @@ namespace GarveVia.Host
                 {
                     switch (words[0])
                     {
-                        case "quit": return 0;
+                        case "quit": phone.App.SendSleep(); phone.Wait(); return 0;
                         case "wait": break;
                         case "tap": phone.Tap(int.Parse(words[1])); break;
                         case "type": phone.Type(int.Parse(words[1]), words.Length > 2 ? words[2] : ""); break;
@@ -49,6 +49,8 @@ namespace GarveVia.Host
                 phone.Wait();
                 Console.WriteLine(phone.Screen());
             }
+            phone.App.SendSleep();
+            phone.Wait();
             return 0;
         }
     }
