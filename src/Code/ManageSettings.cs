@@ -353,9 +353,8 @@ namespace GarveVia.Code
         }
 
         /// <summary>
-        /// This only builds the list while SearchOrgs is null or empty (as it is before the listing is read), so later calls keep the user's
-        /// toggles. Every news organisation starts as included (1). Several news documents with the
-        /// same organisation add duplicate keys, and lookups use only the first.
+        /// This only builds the list while SearchOrgs is null or empty, so later calls keep the user's
+        /// toggles. Every news organisation starts as included (1), once, as its one filter button.
         /// </summary>
         public static void SetDefaultSearchOrganisationSettings()
         {
@@ -368,7 +367,7 @@ namespace GarveVia.Code
                     foreach (WebDoc w in AppHelper.AllWebDocuments)
                     {
                         // Only web documents I'm interested in here are news docs.
-                        if (w.DocumentType == WebDocType.News)
+                        if (w.DocumentType == WebDocType.News && IndexOfOrganisationSearchFilter(w.OrganisationID) < 0)
                         {
                             SearchOrgs.Add(new KeyValuePair<int, int>(w.OrganisationID, 1));
                         }

@@ -39,6 +39,10 @@ namespace GarveVia.Tests
             Assert.Contains("Water Supply Standard", screen);
             Assert.Contains("New shelter guidance published", screen);
             Assert.Contains("Shelter planning course", screen);
+            Assert.Contains("Tell us how you use the standards", screen);
+            app.Tap("More...");
+            Assert.Equal("News", app.Title);
+            Assert.Contains("Volunteers finish shelter repairs", app.Screen());
         }
 
         [Fact]

@@ -147,7 +147,9 @@ namespace GarveVia.Tests
                 Assert.NotEmpty(app.Run(Search.DoSearchOffline("planning sites", "en", 1, 1, 1)));
 
                 ManageSettings.SearchType = (int)WebDocType.News;
-                Assert.All(app.Run(Search.DoSearchOffline("shelter", "en", 1, 1, 1)), r => Assert.Equal(2000041, r.VersionID));
+                List<WebDocSearchResult> news = app.Run(Search.DoSearchOffline("shelter", "en", 1, 1, 1));
+                Assert.NotEmpty(news);
+                Assert.All(news, r => Assert.Equal(WebDocType.News, ManageContent.GetWebDoc(r.DocID).DocumentType));
             }
             finally
             {
@@ -158,10 +160,12 @@ namespace GarveVia.Tests
         [Fact]
         public void OrganisationFilters_ToggleAndReportFiltering()
         {
-            ManageSettings.SetDefaultSearchOrganisationSettings();
-            List<KeyValuePair<int, int>> saved = ManageSettings.SearchOrgs.ToList();
+            List<KeyValuePair<int, int>> saved = ManageSettings.SearchOrgs;
+            ManageSettings.SearchOrgs = null;
             try
             {
+                ManageSettings.SetDefaultSearchOrganisationSettings();
+                Assert.Equal(new[] { 100, 101 }, ManageSettings.SearchOrgs.Select(p => p.Key));
                 Assert.False(ManageSettings.CheckIfAnyOrganisationSearchFiltering());
                 Assert.Equal(0, ManageSettings.ToggleOrganisationSearchFilterState(101));
                 Assert.True(ManageSettings.CheckIfAnyOrganisationSearchFiltering());
