@@ -65,7 +65,8 @@ namespace GarveVia.ContentServer
                 else if (path.StartsWith("/files/") && path.EndsWith(".zip"))
                 {
                     int versionID = int.Parse(path.Substring(7, path.Length - 11).Split('_')[1]);
-                    body = Zip(Listing().SelectMany(d => d.DocumentVersions).First(v => v.ID == versionID));
+                    WebDoc doc = Documents().First(d => d.DocumentVersions.Any(v => v.ID == versionID));
+                    body = Zip(ZipEntries(doc, doc.DocumentVersions.First(v => v.ID == versionID)));
                     type = "application/zip";
                 }
                 else if (path == "/Code/CheckConnectivity") { body = Encoding.UTF8.GetBytes("1"); type = "text/plain"; }
@@ -101,7 +102,7 @@ namespace GarveVia.ContentServer
         /// </summary>
         public List<WebDoc> Listing()
         {
-            List<WebDoc> docs = JsonConvert.DeserializeObject<List<WebDoc>>(File.ReadAllText(Path.Combine(contentFolder, "documents.json")));
+            List<WebDoc> docs = Documents();
             foreach (WebDoc doc in docs)
             {
                 foreach (WebDocVersion version in doc.DocumentVersions)
@@ -121,11 +122,7 @@ namespace GarveVia.ContentServer
             return docs;
         }
 
-        byte[] Zip(WebDocVersion version)
-        {
-            WebDoc doc = JsonConvert.DeserializeObject<List<WebDoc>>(File.ReadAllText(Path.Combine(contentFolder, "documents.json"))).First(d => d.ID == version.DocID);
-            return Zip(ZipEntries(doc, doc.DocumentVersions.First(v => v.ID == version.ID)));
-        }
+        List<WebDoc> Documents() => JsonConvert.DeserializeObject<List<WebDoc>>(File.ReadAllText(Path.Combine(contentFolder, "documents.json")));
 
         /// <summary>
         /// The files the app reads from a version's zip: its sections, contents list, see-also
@@ -215,7 +212,7 @@ namespace GarveVia.ContentServer
             HashSet<int> orgs = new HashSet<int>(orgList.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse));
             List<WebDocSearchResult> results = new List<WebDocSearchResult>();
             if (text.Length == 0) return results;
-            foreach (WebDoc doc in Listing())
+            foreach (WebDoc doc in Documents())
             {
                 if (!shown.ContainsKey(doc.DocumentType) || !shown[doc.DocumentType]) continue;
                 if (documentType != 0 && (int)doc.DocumentType != documentType) continue;
