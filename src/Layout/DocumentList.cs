@@ -30,7 +30,7 @@ namespace GarveVia.Layout
         /// <param name="wrapInScrollView"></param>
         /// <param name="maxLength"></param>
         /// <param name="reactIfUpdates"></param>
-        public DocumentList(WebDocType docType, bool showTitle, bool wrapInScrollView, int maxLength = 0, bool reactIfUpdates = false)
+        public DocumentList(WebDocType docType, bool showTitle, bool wrapInScrollView, int maxLength = 0, bool reactIfUpdates = true)
         {
             documentListType = docType;
 

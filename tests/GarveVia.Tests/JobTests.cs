@@ -332,8 +332,12 @@ namespace GarveVia.Tests
             string section = Path.Combine(AppSession.Content, "versions", "2000011", "3000113.html");
             File.AppendAllText(section, "<p>Revised for hot seasons.</p>\n");
             File.WriteAllText(Path.Combine(AppSession.Content, "styles", "Styles", "site_renrelia.min.css"), "body{color:#101010}h2,a{color:#0e918f}\n");
+            string listing = Path.Combine(AppSession.Content, "documents.json");
+            File.WriteAllText(listing, File.ReadAllText(listing).Replace("\"Heat season checklist\"", "\"Heat season checklist, revised\""));
             app.GoHome();
             app.Menu("Check for updates");
+            // The Home page rebuilds itself with the new listing, with no further tap.
+            Assert.True(app.WaitFor("Heat season checklist, revised"), app.Screen());
             Assert.True(app.Phone.WaitUntil(() => File.ReadAllText(Path.Combine(AppSession.AppFolder, "2000011", "3000113.html")).Contains("Revised")), app.Screen());
             Assert.True(app.Phone.WaitUntil(() => File.ReadAllText(Path.Combine(AppSession.AppFolder, "styles", "site_renrelia.min.css")).Contains("#101010")));
         }
