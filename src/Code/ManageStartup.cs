@@ -123,6 +123,8 @@ namespace GarveVia.Code
             try
             {
                 bool success = await ReadDirectoryListing();
+                // The saved organisation filters apply only once the listing is read.
+                ManageSettings.LoadSearchSettings();
 
                 // The view is reset to 0 before the first screen is chosen, whatever the listing
                 // result.

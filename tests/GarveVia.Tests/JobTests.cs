@@ -244,6 +244,24 @@ namespace GarveVia.Tests
             {
                 app.StartServer();
             }
+
+            // The organisation filter saved on sleep applies again on the next start.
+            string storage = Path.Combine(AppSession.Root, "search-phone");
+            using (HostProcess first = new HostProcess(storage))
+            {
+                while (!File.Exists(Path.Combine(storage, "GarveVia", "Directory.json"))) first.Send("wait");
+                while (!first.Screen.Contains("Shelter Standard")) first.Tap("home");
+                first.Tap("search");
+                first.Tap(@"\(icon \S*hydrava_logo");
+            }
+            using (HostProcess second = new HostProcess(storage))
+            {
+                second.Tap("search");
+                second.Send("type " + System.Text.RegularExpressions.Regex.Match(second.Screen, @"\[(\d+)\] <Search").Groups[1].Value + " water");
+                while (!second.Screen.Contains("Search results (online)")) second.Send("wait");
+                Assert.Contains("Water quantity", second.Screen);
+                Assert.DoesNotContain("Site planning", second.Screen);
+            }
         }
 
         [Fact]
