@@ -224,8 +224,8 @@ namespace GarveVia.Code
 					// state survives a restart.
 					UpdateDownloadStatus(webDocVersionID, GetProgress(webDocVersionID));
 					await WriteDownloadListing(AppHelper.DownloadItems);
-					//try to upgrade the stylesheet in any case
-					success = await UpgradeStylesheet(webDocVersionID);
+					//try to upgrade the stylesheet in any case; a package without one still downloaded
+					await UpgradeStylesheet(webDocVersionID);
 					if (webDocVersionID == AppHelper.CurrentWebDocVersionID) {
 						// If the version being shown was the one replaced, its contents are
 						// reloaded and the viewer moves to the first page.
@@ -276,7 +276,7 @@ namespace GarveVia.Code
 									// folder; they still count towards progress below.
 									if (contentLength > 0 && IsEntryInsideFolder(entryFileName)) {
 										byte[] buffer = new byte[contentLength];
-										zis.Read(buffer, 0, contentLength);
+										ICSharpCode.SharpZipLib.Core.StreamUtils.ReadFully(zis, buffer);
 										totalBytes = totalBytes + buffer.Length;
 										success = success & await AppIO.WriteFile(docFolderName, zipEntry.Name, buffer);
 									}
@@ -915,12 +915,13 @@ namespace GarveVia.Code
 		}
 
 		public static async Task<bool> ManageBackgroundDownloads(bool doDownloadDirectory, bool doDownloadDocuments, bool showWhizzer) {
-			bool success = false;
+			bool success = false; bool entered = false;
 			try {
 				ManageErrors.IncrementNumIterationsCompleted(1);
-				// The counter gates entry: only the call that takes it to 1 does the work, and the
-				// finally always resets it, so an overlapping call does nothing and returns false.
-				if (ManageErrors.IterationsCompleted == 1) {
+				// The counter gates entry: only the call that takes it to 1 does the work, and only
+				// that call resets it, so an overlapping call does nothing and returns false.
+				entered = ManageErrors.IterationsCompleted == 1;
+				if (entered) {
 					BackgroundDownloadsIsRunning = true;
 					if (showWhizzer)
 						AppHelper.LoadingShow();
@@ -940,9 +941,11 @@ namespace GarveVia.Code
 				ManageErrors.LogError(6, "Problem with ManageBackgroundDownloads", exp, typeof(ManageContent).Name, "ManageBackgroundDownloads");
 			}
 			finally {
-				ManageErrors.ResetNumIterationsCompleted();
-				BackgroundDownloadsIsRunning = false;
-				AppHelper.LoadingHide();
+				if (entered) {
+					ManageErrors.ResetNumIterationsCompleted();
+					BackgroundDownloadsIsRunning = false;
+					AppHelper.LoadingHide();
+				}
 			}
 			return success;
 		}
@@ -973,12 +976,13 @@ namespace GarveVia.Code
 
 		//uploads the saved feedback and errors, at most every 10 seconds and only after a few page accesses
 		public static async Task<bool> ManageBackgroundUploads() {
-			bool success = false;
+			bool success = false; bool entered = false;
 			try {
 				ManageErrors.IncrementNumIterationsCompleted(1);
 				// Shares the same counter as the downloads, so uploads are skipped while a
-				// download run holds it.
-				if (ManageErrors.IterationsCompleted == 1) {
+				// download run holds it, and only the call that entered resets it.
+				entered = ManageErrors.IterationsCompleted == 1;
+				if (entered) {
 					// Uploads need more than 10 seconds since the last one and more than 2 page
 					// accesses; otherwise nothing is sent and the call still reports success.
 					if (DateTime.Now.Subtract(LastUpload).TotalSeconds > (double)10 && NumPageAccess > 2) {
@@ -997,7 +1001,7 @@ namespace GarveVia.Code
 				ManageErrors.LogError(6, "Problem with ManageBackgroundUploads", exp, typeof(ManageContent).Name, "ManageBackgroundUploads");
 			}
 			finally {
-				ManageErrors.ResetNumIterationsCompleted();
+				if (entered) ManageErrors.ResetNumIterationsCompleted();
 			}
 			return success;
 		}

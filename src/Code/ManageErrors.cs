@@ -81,9 +81,10 @@ namespace GarveVia.Code
             {
               errors = new List<AppError>();
             }
+            List<AppError> queued = new List<AppError>(TempErrors);
             if (TempErrors != null && TempErrors.Count > 0)
             {
-              errors.AddRange(TempErrors);
+              errors.AddRange(queued);
             }
             if (aErr != null)
             {
@@ -92,9 +93,13 @@ namespace GarveVia.Code
             success = await AppIO.WriteFile(PublishedFiles.ErrorFileName, errors);
             if (success)
             {
-              // TempErrors is cleared only after a successful write, so a failed write keeps them
-              // for the next attempt.
-              TempErrors.Clear();
+              // Only the queued errors that were written leave TempErrors, so a failed write, or
+              // an error queued while the file was written, keeps them for the next attempt.
+              TempErrors.RemoveAll(queued.Contains);
+            }
+            else if (aErr != null)
+            {
+              TempErrors.Add(aErr);
             }
           }
           else
@@ -110,6 +115,7 @@ namespace GarveVia.Code
       }
       catch (Exception ex)
       {
+        if (aErr != null) TempErrors.Add(aErr);
         LogError(9, "SaveError - problem saving the error to a file", ex, typeof(ManageErrors).Name, "SaveError");
       }
       return success;
@@ -130,9 +136,10 @@ namespace GarveVia.Code
             int numErrorsUploaded = 0;
 
 
+            List<AppError> queued = new List<AppError>(TempErrors);
             if (TempErrors.Count > 0)
             {
-              errors.AddRange(TempErrors);
+              errors.AddRange(queued);
             }
             for (int i = 0; i < errors.Count;)
             {
@@ -158,9 +165,9 @@ namespace GarveVia.Code
             {
               errors.Clear();
             }
-            // Temp errors were merged into the list above, so clearing them here avoids saving
-            // them twice.
-            TempErrors.Clear();
+            // Temp errors merged into the list above leave the queue, so they are not saved twice;
+            // errors queued during the uploads stay queued.
+            TempErrors.RemoveAll(queued.Contains);
             success = await AppIO.WriteFile(PublishedFiles.ErrorFileName, errors);
           }
         }
@@ -223,9 +230,8 @@ namespace GarveVia.Code
     {
       lock (NumIterationsCompleted)
       {
-        // A new list replaces the lock object, so a thread still waiting on the old list may run
-        // beside one locking the new list.
-        NumIterationsCompleted = new List<int>();
+        // The list is emptied in place, so every thread keeps locking the same object.
+        NumIterationsCompleted.Clear();
       }
     }
   }

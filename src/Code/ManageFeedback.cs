@@ -74,20 +74,22 @@ namespace GarveVia.Code
           if (feedback != null)
           {
             success = true;
+            List<FeedbackItem> failed = new List<FeedbackItem>();
             foreach (FeedbackItem fi in feedback)
             {
-              // Every item is sent even after a failure, but one failure keeps the whole file, so
-              // items already sent are sent again next time.
+              // Every item is sent even after a failure; only the failed ones are kept for next
+              // time.
               bool temp = success;
               bool temp2 = await UploadFeedback(fi);
               success = temp && temp2;
+              if (!temp2) failed.Add(fi);
             }
-            if (success)
-            {
-              feedback.Clear();
-              bool temp = await AppIO.WriteFile(PublishedFiles.FeedbackFileName, feedback);
-              success = temp;
-            }
+            // Feedback saved while the uploads ran was appended after the items read above, so
+            // it is kept too.
+            List<FeedbackItem> saved = await AppIO.ReadFile<List<FeedbackItem>>(null, PublishedFiles.FeedbackFileName);
+            failed.AddRange(saved.GetRange(feedback.Count, saved.Count - feedback.Count));
+            bool written = await AppIO.WriteFile(PublishedFiles.FeedbackFileName, failed);
+            success = success && written;
           }
           else
           {

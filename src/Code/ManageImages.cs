@@ -19,8 +19,9 @@ namespace GarveVia.Code
         // as a continuation.
         await Task.Delay(2);
 
-        // Each call adds another handler, so loading twice into the same view paints the image
-        // twice per frame.
+        // Handlers this manager attached before are removed, so a view loaded again paints once.
+        canvasView.PaintSurface -= DoResourceBitmapPaint;
+        canvasView.PaintSurface -= DoLocalFileBitmapPaintWrapper;
         canvasView.PaintSurface += DoResourceBitmapPaint;
         string resourceID = PublishedFiles.PCLResourcePrefix + subDirectory + imageFileName;
         // ClassId carries the resource name to the paint handler, which reads it back from the
@@ -40,6 +41,8 @@ namespace GarveVia.Code
       {
         await Task.Delay(2);
 
+        canvasView.PaintSurface -= DoResourceBitmapPaint;
+        canvasView.PaintSurface -= DoLocalFileBitmapPaintWrapper;
         canvasView.PaintSurface += DoLocalFileBitmapPaintWrapper;
         canvasView.ClassId = path;
         canvasView.InvalidateSurface();
@@ -67,6 +70,7 @@ namespace GarveVia.Code
         SKImageInfo info = args.Info;
         // The bitmap is stretched to fill the whole surface, ignoring its aspect ratio.
         canvas.DrawBitmap(bitmap, new SKRect(0, 0, info.Width, info.Height));
+        bitmap.Dispose();
       }
       catch (Exception ex)
       {
@@ -160,6 +164,7 @@ namespace GarveVia.Code
         // The bitmap is decoded from disk on every paint.
         SKBitmap bitmap = SKBitmap.Decode(path);
         canvas.DrawBitmap(bitmap, new SKRect(0, 0, imageWidth, imageHeight));
+        bitmap.Dispose();
       }
       catch (Exception ex)
       {

@@ -76,7 +76,7 @@ namespace GarveVia.Code
                 {
                     // The cache is cleared before loading, so any colour changes made earlier
                     // through ChangeElementStyle are lost.
-                    SVGImageContentList.Clear();
+                    lock (SVGImageContentList) SVGImageContentList.Clear();
 
                     Assembly assembly = typeof(App).GetTypeInfo().Assembly;
 
@@ -94,7 +94,7 @@ namespace GarveVia.Code
 
                             // Add throws on a repeated name, so a duplicate in the input list ends
                             // the loop at that point.
-                            SVGImageContentList.Add(svgResourceName, svgBits);
+                            lock (SVGImageContentList) SVGImageContentList.Add(svgResourceName, svgBits);
                         }
                     }
                 }
@@ -228,8 +228,9 @@ namespace GarveVia.Code
                 //method below.
                 svgCanvas.ClassId = svgResourceName;
 
-                // Each call adds another PaintSurface handler, so calling this twice on one canvas
-                // paints the icon twice per invalidation.
+                // The handler is removed first, so calling this twice on one canvas still paints
+                // the icon once per invalidation.
+                svgCanvas.PaintSurface -= DoSVGPaint;
                 svgCanvas.PaintSurface += DoSVGPaint;
 
                 svgCanvas.InvalidateSurface();
@@ -266,7 +267,7 @@ namespace GarveVia.Code
                 string svgBits = "";
                 // TryGetValue sets svgBits to null on a miss, and the check below treats null and
                 // empty alike.
-                SVGImageContentList.TryGetValue(svgFilename, out svgBits);
+                lock (SVGImageContentList) SVGImageContentList.TryGetValue(svgFilename, out svgBits);
 
                 if (!string.IsNullOrEmpty(svgBits))
                 {
@@ -366,6 +367,9 @@ namespace GarveVia.Code
         ///</summary>
         public static void ChangeElementStyle(string svgFileName, string eleSVGName, List<string> eleIDs, string attributeName, string attributeValue)
         {
+            // The whole read, change and write holds the cache, so two changes to one file both
+            // land.
+            lock (SVGImageContentList)
             try
             {
                 string svgResourceName = PublishedFiles.PCLResourcePrefix + PublishedFiles.PCLResourceImagesDir + svgFileName;

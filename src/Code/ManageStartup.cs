@@ -102,7 +102,7 @@ namespace GarveVia.Code
                     }
 
                     //Load the search settings independently from the main settings
-                    success = ManageSettings.LoadSearchSettings();
+                    success = success & ManageSettings.LoadSearchSettings();
                 }
             }
             catch (Exception ex)

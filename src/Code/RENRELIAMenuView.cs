@@ -195,9 +195,9 @@ namespace GarveVia.Code
                     webDesc.Children.Add(contentImage);
                 }
                 sl.Children.Add(webDesc);
-                // This is not awaited, so the row is returned while the images load, and later
-                // failures do not reach the catch above.
-                ManageLoadImages(titleImage, titleLabel, contentImage, descriptionLabel, imw, descw, docType);
+                // This is not awaited, so the row is returned while the images load; later
+                // failures do not reach the catch above and are logged when the task faults.
+                ManageLoadImages(titleImage, titleLabel, contentImage, descriptionLabel, imw, descw, docType).ContinueWith(t => ManageErrors.LogError(NotificationLevel.Error, "Problem loading the RENRELIAMenuView images", t.Exception, GetType().Name, "ManageLoadImages"), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {
@@ -208,7 +208,7 @@ namespace GarveVia.Code
 
         /// <summary>
         /// Fills or hides both canvases after the row is built. The imageWidth and descWidth
-        /// parameters are local copies, so new values here do not change the labels.
+        /// parameters are local copies; a preview narrows the description label itself.
         /// </summary>
         public async Task ManageLoadImages(SKCanvasView im1, Label titleLabel, SKCanvasView im2, Label descriptionLabel, int imageWidth, int descWidth, WebDocType docType)
         {
@@ -217,8 +217,7 @@ namespace GarveVia.Code
             string titleBarIm = "";
             if (docType == WebDocType.Training || docType == WebDocType.ElectionInfo)
             {
-                // A version with no matching web document will throw here, and no handler in this
-                // method catches it.
+                // A version with no matching web document will throw here; the caller logs it.
                 var wdv = ManageContent.GetWebDocVersion(this.WebDocVersionID);
                 var webdoc = ManageContent.GetWebDoc(wdv.DocID);
                 // Documents from the organisation itself use the app icon. Otherwise the first
@@ -251,6 +250,7 @@ namespace GarveVia.Code
                     imageWidth = imageWidth > 300 ? 300 : imageWidth;
                     ((VisualElement)im2).WidthRequest = imageWidth;
                     ((VisualElement)im2).HeightRequest = (int)Math.Round((imageWidth * 0.625));
+                    descriptionLabel.WidthRequest = AppHelper.GetViewWidth(imageWidth);
                     imageManager.LoadImageFromFile(im2, filePath);
                 }
                 else

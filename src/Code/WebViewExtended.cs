@@ -84,7 +84,7 @@ namespace GarveVia.Code
                                 }
                             }
                         }
-                        else
+                        else if (url.IndexOf("VersionID=", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             int vidind = url.IndexOf("VersionID=", StringComparison.OrdinalIgnoreCase);
                             // Assumes the version ID is exactly seven characters after
@@ -103,6 +103,11 @@ namespace GarveVia.Code
                             {
                                 DocumentList.DoDrillDown(ManageContent.GetWebDocVersion(webDocVersionID).DocID, webDocVersionID);
                             }
+                        }
+                        else
+                        {
+                            // A page of the site with no version opens outside the app.
+                            Launcher.OpenAsync(new System.Uri(url));
                         }
 
                 }
@@ -169,14 +174,14 @@ namespace GarveVia.Code
         }
 
         /// <summary>
-        /// Reads the value up to the next endParamToken. A value with no token after it makes
-        /// Substring throw.
+        /// Reads the value up to the next endParamToken, or to the end of the URL when it is the
+        /// last parameter.
         /// </summary>
         public static int GetParameter(string paramName, string endParamToken, string url)
         {
             int paramIndex = url.IndexOf(paramName + "=", StringComparison.OrdinalIgnoreCase);
             string paramStr = url.Substring(paramIndex + paramName.Length + 1);
-            paramStr = paramStr.Substring(0, paramStr.IndexOf(endParamToken));
+            paramStr = paramStr.Split(new string[] { endParamToken }, StringSplitOptions.None)[0];
             int index = 0;
             int.TryParse(paramStr, out index);
             return index;
