@@ -62,6 +62,8 @@ namespace GarveVia.Layout
 					foreach (var ci in AppHelper.CurrentWebDocContents)
 					{
 						var newLabel = await ManageAddMenuItem(ci);
+						// An item whose label could not be built is left out, and the rest follow.
+						if (newLabel == null) continue;
 						if (ci.IsChapter)
 						{
 							sl.Children.Add(new BoxView

@@ -74,14 +74,14 @@ namespace GarveVia.Layout {
             if (!showContentsPage) {
                 fileContents = await GetFileContents(webDocVersionID, webDocContentID);
                 // An empty result means the file was missing or could not be read, and the first
-                // item is tried instead. The log records the fallback ID for both the original and
-                // the default.
+                // item is tried instead. The log records the original ID and the default.
                 if (string.IsNullOrEmpty(fileContents)) {
                     // error getting document.  Was probably contents - open the default doc page instead.
                     if (AppHelper.CurrentWebDocContents != null && AppHelper.CurrentWebDocContents.Count > 0) {
+                        int originalContentID = webDocContentID;
                         webDocContentID = AppHelper.CurrentWebDocContents[0].ID;
                         fileContents = await GetFileContents(webDocVersionID, webDocContentID);
-                        ManageErrors.LogError(ErrorTypes.Information, "Getting the original content " + webDocContentID.ToString() + " for doc version " + webDocVersionID.ToString() + " failed, so retrieving the default content " + webDocContentID.ToString() + ".  This has probably occurred as the cache of zip files in dropbox or the search indexes are out-of-date.", null, typeof(DocumentViewer).Name, "ManageDocView");
+                        ManageErrors.LogError(ErrorTypes.Information, "Getting the original content " + originalContentID.ToString() + " for doc version " + webDocVersionID.ToString() + " failed, so retrieving the default content " + webDocContentID.ToString() + ".  This has probably occurred as the cache of zip files in dropbox or the search indexes are out-of-date.", null, typeof(DocumentViewer).Name, "ManageDocView");
                     }
                 }
             }
@@ -119,8 +119,8 @@ namespace GarveVia.Layout {
             bool success = false;
             try {
                 // A repeat load of the current version reuses the cached list unless forceRefresh
-                // is set. An empty or missing file leaves the previous cache in place and returns
-                // false.
+                // is set. An empty or missing file empties the cache, so no other version's
+                // contents stand in for it, and returns false.
                 if (!forceRefresh && AppHelper.CurrentWebDocVersionID == webDocVersionID && AppHelper.CurrentWebDocContents != null) {
                     success = true;
                 } else {
@@ -136,6 +136,7 @@ namespace GarveVia.Layout {
                             success = true;
                         }
                         else {
+                            AppHelper.CurrentWebDocContents = null;
                             ManageErrors.LogError(ErrorTypes.Warning, "Possible problem getting the contents page for webDocVersion " + webDocVersionID.ToString() + " - the list of contents was empty!", null, typeof(DocumentViewer).Name, "LoadContentsPage");
                         }
                     }
@@ -405,7 +406,7 @@ namespace GarveVia.Layout {
             // there is no target, so that button is drawn as plain text with no link.
             DocumentContents.GetRelativeContentIDs(out indexToPrior10, out IndexToPrior, out IndexToNext, out IndexToNext10);
             sb.Append(@"<div style='background-color:#" + backgroundCol + @"; ");
-            sb.Append(@"margin:0; width:100% ");
+            sb.Append(@"margin:0; width:100%; ");
             sb.Append(@"padding-left:" + spacesButtonsHeight.ToString() + "px; padding-right:" + spacesButtonsHeight.ToString() + @"px; padding-top:5px; padding-bottom:5px;'>");
             int buttonSize = 18;
             sb.Append(@"<table style='border:none;width:100%;border-width:0px;text-align:center;'><tr>");

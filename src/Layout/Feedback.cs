@@ -125,8 +125,8 @@ namespace GarveVia.Layout
                         PopupMenuBuilder.BuildGenericOKMenu(Lang.Feedback_Saved1, Lang.Feedback_Saved2); // saved locally for later
                     }
 
-                    // The form is cleared only after a successful upload or save. The type label
-                    // and its colour are left as they were.
+                    // The form is cleared only after a successful upload or save, the type label
+                    // and its colour included.
                     if (success)
                     {
                         (FeedbackSubjectLayout.Children[0] as EntryExtended).Text = "";

@@ -167,7 +167,7 @@ namespace GarveVia.Layout
 				}
 
 				// The loading indicator is hidden in BuildSearchResults' finally block, so a
-				// normal search always ends up there.
+				// normal search always ends up there; a failed one hides it in the catch.
 				AppHelper.LoadingShow();
 
 				ManageErrors.LogError((int)ErrorLevel.Activity, "Search: " + searchBox.Text, null,
@@ -227,6 +227,7 @@ namespace GarveVia.Layout
 			{
 				ManageErrors.LogError((int)ErrorLevel.Severe, "Problem when running a search.",
 					ex, typeof(Search).Name, "DoSearch");
+				AppHelper.LoadingHide();
 			}
 		}
 
@@ -246,14 +247,14 @@ namespace GarveVia.Layout
 				}
 
 				//Exact phrase
-				Regex exactPhrase = new Regex("(" + searchText.ToLower() + ")");
+				Regex exactPhrase = new Regex("(" + Regex.Escape(searchText.ToLower()) + ")");
 
 				//All tokens
 				string stemmedString = SearchHelper.StemSearchString(searchText, "+", true, true, true).ToLower();
-				Regex allTokens = new Regex("(" + stemmedString + ")");
+				Regex allTokens = new Regex("(" + Regex.Escape(stemmedString) + ")");
 
 				//Any of the tokens
-				Regex anyOfTokens = new Regex("(" + stemmedString.Replace(" ", "|") + ")");
+				Regex anyOfTokens = new Regex("(" + Regex.Escape(stemmedString).Replace("\\ ", "|") + ")");
 
 				if (AppHelper.DownloadItems != null)
 				{
@@ -508,7 +509,8 @@ namespace GarveVia.Layout
 						string resultText = wdsr.DocTitle + ": \"" + wdsr.TextSnippet + "\"";
 						// Splitting the lowercased text on the lowercased query gives one piece
 						// per gap between matches. Each gap gets a highlighted span of the query
-						// as typed.
+						// as typed; the pieces are shown from the text as written.
+						int pos = 0;
 						string[] arrStr = resultText.ToLower().Split(new string[]{ searchBox.Text.ToLower()}, StringSplitOptions.None);
 
 						// A single piece means there is no match, so the full text is shown as one
@@ -521,7 +523,8 @@ namespace GarveVia.Layout
 						{
 							for (int i = 0; i < arrStr.Length; i++)
 							{
-								string str = arrStr[i];
+								string str = resultText.Substring(pos, arrStr[i].Length);
+								pos += str.Length + searchBox.Text.Length;
 								formattedString.Spans.Add(new Span { Text = str });
 								if (i < (arrStr.Length - 1))
 								{

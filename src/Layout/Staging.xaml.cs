@@ -229,7 +229,7 @@ namespace GarveVia.Layout
                 }
 
                 // Set a final idle state
-                if (SplashLoadingState < 4)
+                if (SplashLoadingState <= 4)
                 {
                     // This is reached only when LoadingHide stopped the loop early. For example,
                     // after two frames the state is 3, and all four blobs are filled.
