@@ -692,9 +692,8 @@ namespace GarveVia
         }
 
         /// <summary>
-        /// The OS connectivity flag is checked first, and only then is the test page probed. The
-        /// probe timeout is fixed at 5 seconds and does not use numSeconds. Any exception counts as
-        /// offline.
+        /// The OS connectivity flag is checked first, and only then is the test page probed, for
+        /// at most numSeconds. Any exception counts as offline.
         /// </summary>
         public static async Task<bool> CheckInternetConnection(int numSeconds)
         {
@@ -704,7 +703,7 @@ namespace GarveVia
                 isSuccess = CrossConnectivity.Current.IsConnected;
                 if (isSuccess)
                 {
-                    isSuccess = await CrossConnectivity.Current.IsRemoteReachable(new System.Uri(InternetConnectionTestPage), new TimeSpan(0, 0, 5));
+                    isSuccess = await CrossConnectivity.Current.IsRemoteReachable(new System.Uri(InternetConnectionTestPage), new TimeSpan(0, 0, numSeconds));
                 }
             }
             catch (Exception ex)
