@@ -98,6 +98,12 @@ namespace GarveVia.Tests
 
         public void Wait() => Phone.Wait();
 
+        /// <summary>
+        /// The element and all that it holds, in order.
+        /// </summary>
+        public static System.Collections.Generic.IEnumerable<Element> All(Element e) =>
+            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+
         public bool WaitFor(string text, int limitMs = 15000) => Phone.WaitUntil(() => Screen().Contains(text), limitMs);
 
         /// <summary>
@@ -248,6 +254,40 @@ namespace GarveVia.Tests
             Server.Stop();
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }
+    }
+
+    /// <summary>
+    /// A server on a local port that answers each form post with what the given function makes of
+    /// its body, as the website's upload pages answer "1" or not.
+    /// </summary>
+    public sealed class Answerer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+
+        public string Url { get; }
+
+        public Answerer(int port, Func<string, System.Threading.Tasks.Task<string>> answer)
+        {
+            Url = "http://127.0.0.1:" + port + "/";
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            Serve(answer);
+        }
+
+        async void Serve(Func<string, System.Threading.Tasks.Task<string>> answer)
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await listener.GetContextAsync(); } catch (Exception) { return; }
+                string form = new StreamReader(context.Request.InputStream).ReadToEnd();
+                byte[] body = System.Text.Encoding.UTF8.GetBytes(await answer(form));
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+        }
+
+        public void Dispose() => listener.Close();
     }
 
     [CollectionDefinition("app")]

@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using DataNirvana.DomainModel;
+using DataNirvana.DomainModel.Document;
 using GarveVia.Code;
+using Xamarin.Forms;
 using Xunit;
 
 namespace GarveVia.Tests
@@ -29,6 +33,14 @@ namespace GarveVia.Tests
             }
             Assert.Equal(File.ReadAllText(Path.Combine(AppSession.AppFolder, "Guid.txt")), AppHelper.DeviceGuid);
             Assert.Contains("== Home ==", app.FirstScreen);
+
+            // A setup file that cannot be written fails the setup, which opens the welcome page.
+            string storage = Path.Combine(AppSession.Root, "broken-phone");
+            Directory.CreateDirectory(Path.Combine(storage, "GarveVia", "about_en.html"));
+            using (HostProcess broken = new HostProcess(storage))
+            {
+                Assert.Contains("== Welcome ==", broken.Screen);
+            }
         }
 
         [Fact]
@@ -43,6 +55,15 @@ namespace GarveVia.Tests
             app.Tap("More...");
             Assert.Equal("News", app.Title);
             Assert.Contains("Volunteers finish shelter repairs", app.Screen());
+
+            // A training row with a preview image narrows its description beside it.
+            app.Download("Shelter Standard");
+            Assert.True(app.Phone.WaitUntil(() => File.Exists(Path.Combine(AppSession.AppFolder, "2000051", "2000051_image.png"))));
+            app.GoHome();
+            Label description = AppSession.All(Layout.Default.MainContent).OfType<Label>().First(l => l.Text == "A two-day course on planning shelter sites.");
+            View preview = ((StackLayout)description.Parent).Children.OfType<SkiaSharp.Views.Forms.SKCanvasView>().Single();
+            Assert.True(app.Phone.WaitUntil(() => preview.WidthRequest > 18));
+            Assert.True(description.WidthRequest + preview.WidthRequest <= AppHelper.ScreenWidth, description.WidthRequest + " + " + preview.WidthRequest);
         }
 
         [Fact]
@@ -159,6 +180,31 @@ namespace GarveVia.Tests
             Assert.True(app.WaitFor("safe walking distance"), app.Screen());
             app.TapIcon("back");
             Assert.DoesNotContain("] back", app.Screen());
+
+            // A site link that names the section by chapter and order, the order last.
+            app.Download("Shelter Standard");
+            WebViewExtended.DoNavigation(PublishedFiles.RENRELIAWebsiteURL + "/ViewContent?DocID=1000011&VersionID=2000011&ChapterNumber=0&OrderInChapter=2");
+            Assert.True(app.WaitFor("3.5 square metres"), app.Screen());
+            // A page of the site that names no version opens outside the app.
+            WebViewExtended.DoNavigation(PublishedFiles.RENRELIAWebsiteURL + "/Home/AboutTheStandards");
+            Assert.Equal(PublishedFiles.RENRELIAWebsiteURL + "/Home/AboutTheStandards", Xamarin.Essentials.Launcher.Opened.Last().ToString());
+
+            // A version whose contents file is missing does not show the previous document's contents.
+            app.Download("Water Supply Standard");
+            app.Download("Shelter Standard");
+            string contents = Path.Combine(AppSession.AppFolder, "2000021", "2000021_contents.json");
+            File.Move(contents, contents + ".bak");
+            try
+            {
+                app.Menu("Standards");
+                app.Tap("Water Supply Standard");
+                app.TapIcon("title");
+                Assert.DoesNotContain("Covered living space", app.Screen());
+            }
+            finally
+            {
+                File.Move(contents + ".bak", contents);
+            }
         }
 
         [Fact]
@@ -171,6 +217,18 @@ namespace GarveVia.Tests
             Assert.DoesNotContain("(web page)", contents);
             app.Tap("Site planning");
             Assert.True(app.WaitFor("safe walking distance"), app.Screen());
+
+            // An item whose label cannot be built is left out and the rest are listed.
+            AppHelper.CurrentWebDocContents.Insert(1, new DataNirvana.DomainModel.Document.ContentsItem { ID = 3999999, Text = null });
+            try
+            {
+                app.TapIcon("title");
+                Assert.Contains("Site planning", app.Screen());
+            }
+            finally
+            {
+                AppHelper.CurrentWebDocContents.RemoveAt(1);
+            }
         }
 
         [Fact]
@@ -220,16 +278,29 @@ namespace GarveVia.Tests
             app.Type("input Search", "chlorine");
             Assert.True(app.WaitFor("Search results (online)"), app.Screen());
             Assert.Contains("Water quality", app.Screen());
-            // The result rows show their text in lower case.
-            Assert.Contains("water testing kits arrive", app.Screen());
+            // The result rows show their text as written.
+            Assert.Contains("Water testing kits arrive", app.Screen());
 
             app.Tap("News");
             Assert.True(app.Phone.WaitUntil(() => !app.Screen().Contains("Water quality")), app.Screen());
-            Assert.Contains("water testing kits arrive", app.Screen());
+            Assert.Contains("Water testing kits arrive", app.Screen());
             app.Tap("renrelia_logo.png");
             Assert.True(app.WaitFor("No search results found."), app.Screen());
             app.Tap("All");
             Assert.True(app.WaitFor("Water quality"), app.Screen());
+
+            // A search the server fails still ends its loading indicator.
+            string listing = Path.Combine(AppSession.Content, "documents.json");
+            File.Move(listing, listing + ".bak");
+            try
+            {
+                app.Type("input Search", "shelter");
+                Assert.True(app.Phone.WaitUntil(() => !ManageSVG.IsLoading, 5000));
+            }
+            finally
+            {
+                File.Move(listing + ".bak", listing);
+            }
 
             app.StopServer();
             try
@@ -331,6 +402,35 @@ namespace GarveVia.Tests
             }
             app.UploadInTheBackground();
             Assert.True(app.Phone.WaitUntil(() => File.ReadAllText(Path.Combine(AppSession.Store, "feedback.jsonl")).Contains("Offline note")), app.Screen());
+
+            // Only the items the server refused stay saved, then the items saved while the uploads ran.
+            string saved = Path.Combine(AppSession.AppFolder, "Feedback.json");
+            File.WriteAllText(saved, "[" + string.Join(",", new[] { "accepted", "refused" }.Select(s => Newtonsoft.Json.JsonConvert.SerializeObject(new FeedbackItem("g", 1, "a@example.org", s, "text", DateTime.UtcNow)))) + "]");
+            string url = ManageFeedback.FeedbackUrl;
+            bool firstPass = true;
+            using (Answerer server = new Answerer(AppSession.Port + 2, async form =>
+            {
+                if (!firstPass) await ManageFeedback.SaveFeedback(new FeedbackItem("g", 1, "a@example.org", "written meanwhile", "text", DateTime.UtcNow));
+                return firstPass && form.Contains("refused") ? "0" : "1";
+            }))
+            {
+                ManageFeedback.FeedbackUrl = server.Url;
+                try
+                {
+                    Assert.False(app.Run(ManageFeedback.UploadAllSavedFeedback()));
+                    Assert.DoesNotContain("accepted", File.ReadAllText(saved));
+                    Assert.Contains("refused", File.ReadAllText(saved));
+                    firstPass = false;
+                    Assert.True(app.Run(ManageFeedback.UploadAllSavedFeedback()));
+                    Assert.DoesNotContain("refused", File.ReadAllText(saved));
+                    Assert.Contains("written meanwhile", File.ReadAllText(saved));
+                }
+                finally
+                {
+                    ManageFeedback.FeedbackUrl = url;
+                    File.WriteAllText(saved, "[]");
+                }
+            }
         }
 
         void SendFeedback(string subject)
@@ -358,6 +458,16 @@ namespace GarveVia.Tests
             Assert.True(app.WaitFor("Heat season checklist, revised"), app.Screen());
             Assert.True(app.Phone.WaitUntil(() => File.ReadAllText(Path.Combine(AppSession.AppFolder, "2000011", "3000113.html")).Contains("Revised")), app.Screen());
             Assert.True(app.Phone.WaitUntil(() => File.ReadAllText(Path.Combine(AppSession.AppFolder, "styles", "site_renrelia.min.css")).Contains("#101010")));
+
+            // A call that overlaps a running download neither runs nor ends that run.
+            Assert.True(app.Phone.WaitUntil(() => !ManageContent.BackgroundDownloadsIsRunning));
+            Task<bool> running = ManageContent.ManageBackgroundDownloads(true, false, false);
+            Assert.True(ManageContent.BackgroundDownloadsIsRunning);
+            Assert.False(app.Run(ManageContent.ManageBackgroundUploads()));
+            Assert.True(ManageContent.BackgroundDownloadsIsRunning);
+            Assert.False(app.Run(ManageContent.ManageBackgroundDownloads(true, false, false)));
+            Assert.True(app.Run(running));
+            Assert.False(ManageContent.BackgroundDownloadsIsRunning);
         }
 
         [Fact]
@@ -392,6 +502,26 @@ namespace GarveVia.Tests
             System.Threading.Thread.Sleep(600); // swipes closer together count once
             app.Phone.Swipe("right", page);
             Assert.True(app.WaitFor("keeps families safe and dry"), app.Screen());
+
+            // An icon drawn twice on one canvas looks as drawn once.
+            SkiaSharp.Views.Forms.SKCanvasView blank = Icon(0), once = Icon(1), twice = Icon(2);
+            Assert.NotEqual(Pixels(blank), Pixels(once));
+            Assert.Equal(Pixels(once), Pixels(twice));
+        }
+
+        static SkiaSharp.Views.Forms.SKCanvasView Icon(int draws)
+        {
+            SkiaSharp.Views.Forms.SKCanvasView canvas = new SkiaSharp.Views.Forms.SKCanvasView { WidthRequest = 40, HeightRequest = 40 };
+            for (int i = 0; i < draws; i++) ManageSVG.DrawSVGIcon(canvas, PublishedFiles.PCLResourceImagesDir, "searchsvg.svg");
+            return canvas;
+        }
+
+        static byte[] Pixels(SkiaSharp.Views.Forms.SKCanvasView canvas)
+        {
+            byte[] pixels = null;
+            canvas.PaintSurface += (s, e) => { using (SkiaSharp.SKImage image = e.Surface.Snapshot()) pixels = image.Encode().ToArray(); };
+            canvas.InvalidateSurface();
+            return pixels;
         }
 
         [Fact]
@@ -402,6 +532,49 @@ namespace GarveVia.Tests
             string deviceInfo = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("DeviceInfo"));
             Assert.True(app.Phone.WaitUntil(() => File.Exists(Path.Combine(AppSession.Store, "errors.jsonl"))
                 && File.ReadAllText(Path.Combine(AppSession.Store, "errors.jsonl")).Contains(deviceInfo)), app.Screen());
+
+            // An error logged while the uploads run stays queued for the next save, or is saved.
+            ManageContent.LastUpload = DateTime.MinValue;
+            app.Run(ManageErrors.SaveErrors(ManageErrors.GetError(3, "before the upload", null, "JobTests", "ErrorLog")));
+            AppError during = ManageErrors.GetError(3, "during the upload", null, "JobTests", "ErrorLog");
+            string url = ManageErrors.ErrorUrl;
+            bool asked = false;
+            using (Answerer server = new Answerer(AppSession.Port + 2, form =>
+            {
+                if (!asked) ManageErrors.TempErrors.Add(during);
+                asked = true;
+                return Task.FromResult("0");
+            }))
+            {
+                ManageErrors.ErrorUrl = server.Url;
+                try
+                {
+                    app.Run(ManageErrors.UploadAllSavedErrors());
+                }
+                finally
+                {
+                    ManageErrors.ErrorUrl = url;
+                }
+            }
+            Assert.True(asked);
+            Assert.True(ManageErrors.TempErrors.Contains(during) || File.ReadAllText(Path.Combine(AppSession.AppFolder, "Errors.json")).Contains(during.Description));
+
+            // An error that cannot be written is queued, not lost.
+            string errors = Path.Combine(AppSession.AppFolder, "Errors.json");
+            File.Move(errors, errors + ".bak");
+            Directory.CreateDirectory(errors);
+            try
+            {
+                ManageContent.LastUpload = DateTime.MinValue;
+                AppError unwritten = ManageErrors.GetError(3, "not written", null, "JobTests", "ErrorLog");
+                Assert.False(app.Run(ManageErrors.SaveErrors(unwritten)));
+                Assert.Contains(unwritten, ManageErrors.TempErrors);
+            }
+            finally
+            {
+                Directory.Delete(errors);
+                File.Move(errors + ".bak", errors);
+            }
         }
     
         [Fact]

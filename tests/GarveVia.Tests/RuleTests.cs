@@ -145,6 +145,7 @@ namespace GarveVia.Tests
                 Assert.Contains("living space", phrase[0].TextSnippet);
 
                 Assert.NotEmpty(app.Run(Search.DoSearchOffline("planning sites", "en", 1, 1, 1)));
+                Assert.NotEmpty(app.Run(Search.DoSearchOffline("living space (", "en", 1, 1, 1)));
 
                 ManageSettings.SearchType = (int)WebDocType.News;
                 List<WebDocSearchResult> news = app.Run(Search.DoSearchOffline("shelter", "en", 1, 1, 1));
@@ -223,7 +224,8 @@ namespace GarveVia.Tests
             AppHelper.AllWebDocuments.Add(doc);
             try
             {
-                app.Run(ManageContent.DownloadAndUpdateWebDoc(1999999, 2999999, new Progress<ProgressDownload>()));
+                // A package with no stylesheet still downloads.
+                Assert.True(app.Run(ManageContent.DownloadAndUpdateWebDoc(1999999, 2999999, new Progress<ProgressDownload>())));
                 string folder = Path.Combine(AppSession.AppFolder, "2999999");
                 Assert.True(File.Exists(Path.Combine(folder, "3999991.html")));
                 Assert.True(File.Exists(Path.Combine(folder, "sub", "3999992.html")));
