@@ -915,7 +915,8 @@ namespace GarveVia.Code
 		}
 
 		public static async Task<bool> ManageBackgroundDownloads(bool doDownloadDirectory, bool doDownloadDocuments, bool showWhizzer) {
-			bool success = false; bool entered = false;
+			bool success = false;
+			bool entered = false;
 			try {
 				ManageErrors.IncrementNumIterationsCompleted(1);
 				// The counter gates entry: only the call that takes it to 1 does the work, and only
@@ -976,7 +977,8 @@ namespace GarveVia.Code
 
 		//uploads the saved feedback and errors, at most every 10 seconds and only after a few page accesses
 		public static async Task<bool> ManageBackgroundUploads() {
-			bool success = false; bool entered = false;
+			bool success = false;
+			bool entered = false;
 			try {
 				ManageErrors.IncrementNumIterationsCompleted(1);
 				// Shares the same counter as the downloads, so uploads are skipped while a

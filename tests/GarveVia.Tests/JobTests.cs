@@ -219,7 +219,7 @@ namespace GarveVia.Tests
             Assert.True(app.WaitFor("safe walking distance"), app.Screen());
 
             // An item whose label cannot be built is left out and the rest are listed.
-            AppHelper.CurrentWebDocContents.Insert(1, new DataNirvana.DomainModel.Document.ContentsItem { ID = 3999999, Text = null });
+            AppHelper.CurrentWebDocContents.Insert(1, new ContentsItem { ID = 3999999, Text = null });
             try
             {
                 app.TapIcon("title");
@@ -534,6 +534,7 @@ namespace GarveVia.Tests
                 && File.ReadAllText(Path.Combine(AppSession.Store, "errors.jsonl")).Contains(deviceInfo)), app.Screen());
 
             // An error logged while the uploads run stays queued for the next save, or is saved.
+            string errors = Path.Combine(AppSession.AppFolder, "Errors.json");
             ManageContent.LastUpload = DateTime.MinValue;
             app.Run(ManageErrors.SaveErrors(ManageErrors.GetError(3, "before the upload", null, "JobTests", "ErrorLog")));
             AppError during = ManageErrors.GetError(3, "during the upload", null, "JobTests", "ErrorLog");
@@ -557,10 +558,9 @@ namespace GarveVia.Tests
                 }
             }
             Assert.True(asked);
-            Assert.True(ManageErrors.TempErrors.Contains(during) || File.ReadAllText(Path.Combine(AppSession.AppFolder, "Errors.json")).Contains(during.Description));
+            Assert.True(ManageErrors.TempErrors.Contains(during) || File.ReadAllText(errors).Contains(during.Description));
 
             // An error that cannot be written is queued, not lost.
-            string errors = Path.Combine(AppSession.AppFolder, "Errors.json");
             File.Move(errors, errors + ".bak");
             Directory.CreateDirectory(errors);
             try
