@@ -715,15 +715,15 @@ namespace GarveVia.Layout
 
 			if (ManageSettings.GetSettingValue(Settings.ShowResources).SettingValue == 0)
 			{
-				(buttonsRow.Children[2] as Button).BackgroundColor = (Color)GlobalAppStyles.GreyLight;
+				(buttonsRow.Children[2] as Button).BackgroundColor = GlobalAppStyles.GreyLight;
 			}
 			if (ManageSettings.GetSettingValue(Settings.ShowMotivationalContent).SettingValue == 0)
 			{
-				(buttonsRow.Children[3] as Button).BackgroundColor = (Color)GlobalAppStyles.GreyLight;
+				(buttonsRow.Children[3] as Button).BackgroundColor = GlobalAppStyles.GreyLight;
 			}
 			if (ManageSettings.GetSettingValue(Settings.ShowTrainingContent).SettingValue == 0)
 			{
-				(buttonsRow.Children[4] as Button).BackgroundColor = (Color)GlobalAppStyles.GreyLight;
+				(buttonsRow.Children[4] as Button).BackgroundColor = GlobalAppStyles.GreyLight;
 			}
 			return buttonsRow;
 		}
@@ -758,7 +758,7 @@ namespace GarveVia.Layout
 				mLeft = 2;
 			}
 
-			Label lblTime = new Label
+			Label filterLabel = new Label
 			{
 				Text = DataNirvana.AppHelper.Lang.Search_Filters,
 				WidthRequest = reqWidth,
@@ -770,7 +770,7 @@ namespace GarveVia.Layout
 
 			// The label is child 0, so organisation icons start at index 1. ApplyOrgFilter depends
 			// on this offset.
-			buttonsRow2.Children.Add(lblTime);
+			buttonsRow2.Children.Add(filterLabel);
 
 			foreach (var wd in AppHelper.AllWebDocuments)
 			{
@@ -963,7 +963,7 @@ namespace GarveVia.Layout
 
 		public static async void ReapplySearchResults()
 		{
-			bool naSoekresultate = false;
+			bool onlineStateChanged = false;
 			// Redraws the last results first, then searches again if the connection state differs
 			// from when they were fetched.
 			if (!string.IsNullOrEmpty(LastSearchToken) && LastSearchResults != null)
@@ -971,16 +971,16 @@ namespace GarveVia.Layout
 				searchBox.Text = LastSearchToken;
 				BuildSearchResults(LastSearchResults, LastSearchIsOnline);
 				SearchTitle.Text = LastSearchIsOnline ? DataNirvana.AppHelper.Lang.Search_Online : DataNirvana.AppHelper.Lang.Search_Offline;
-				var vorigeEersteDieNaeRequeste = LastSearchIsOnline;
-				bool eersteDieNa = await AppHelper.CheckInternetConnection(5);
+				bool wasOnline = LastSearchIsOnline;
+				bool isOnline = await AppHelper.CheckInternetConnection(5);
 
-				naSoekresultate = vorigeEersteDieNaeRequeste != eersteDieNa;
+				onlineStateChanged = wasOnline != isOnline;
 			}
 			// Refreshes the filter visuals on the rebuilt buttons. Either filter having changed
 			// also triggers a fresh search.
 			var changesDetectedOrgFilter = ApplyOrgFilter(0, false);
 			var changesDetectedFilter = ApplyFilter(ManageSettings.SearchType);
-			if (naSoekresultate || changesDetectedOrgFilter || changesDetectedFilter)
+			if (onlineStateChanged || changesDetectedOrgFilter || changesDetectedFilter)
 			{
 				await DoSearch();
 			}
