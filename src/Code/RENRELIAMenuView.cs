@@ -248,16 +248,16 @@ namespace GarveVia.Code
                     // height. For a 400-wide screen that is 153 by 96; for 1000 it is 300 by 188.
                     imageWidth = (int)Math.Round((AppHelper.ScreenWidth * 0.382));
                     imageWidth = imageWidth > 300 ? 300 : imageWidth;
-                    ((VisualElement)im2).WidthRequest = imageWidth;
-                    ((VisualElement)im2).HeightRequest = (int)Math.Round((imageWidth * 0.625));
+                    im2.WidthRequest = imageWidth;
+                    im2.HeightRequest = (int)Math.Round((imageWidth * 0.625));
                     descriptionLabel.WidthRequest = AppHelper.GetViewWidth(imageWidth);
                     imageManager.LoadImageFromFile(im2, filePath);
                 }
                 else
                 {
-                    ((VisualElement)im2).WidthRequest = 0;
-                    ((VisualElement)im2).HeightRequest = 0;
-                    ((VisualElement)im2).IsVisible = false;
+                    im2.WidthRequest = 0;
+                    im2.HeightRequest = 0;
+                    im2.IsVisible = false;
                     descWidth = AppHelper.GetViewWidth(0);
                 }
             }
@@ -269,10 +269,10 @@ namespace GarveVia.Code
             // width. Other document types always reach this.
             if (string.IsNullOrEmpty(titleBarIm))
             {
-                ((VisualElement)im1).WidthRequest = 0;
-                ((VisualElement)im1).HeightRequest = 0;
-                ((VisualElement)im1).IsVisible = false;
-                ((VisualElement)titleLabel).WidthRequest = AppHelper.GetViewWidth(0);
+                im1.WidthRequest = 0;
+                im1.HeightRequest = 0;
+                im1.IsVisible = false;
+                titleLabel.WidthRequest = AppHelper.GetViewWidth(0);
             }
 
         }
