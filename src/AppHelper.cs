@@ -222,12 +222,12 @@ namespace GarveVia
                 #endregion
 
                 // PAGE TITLE
-                int icos = SetHeaderTitleWidth();
+                int titleWidth = SetHeaderTitleWidth();
                 PageTitle = new Label
                 {
                     Text = headerText,
                     Style = GlobalAppStyles.AllStyles["HeadingTitle"],
-                    WidthRequest = icos
+                    WidthRequest = titleWidth
                 };
                 // In a document, tapping its title opens the document's contents.
                 var theTitleTap = new TapGestureRecognizer();
@@ -435,16 +435,16 @@ namespace GarveVia
             int amt = CurrentContentStatus == ContentStatus.NoDocAccess ? 3 : 4;
             // For example, with a screen width of 400, an icon width of 40 and four icons, the
             // title gets 400 - 160 - 40 = 200.
-            int icos = ScreenWidth - (GlobalAppStyles.DefaultIconWidth * amt) - (10 * amt);
-            if (Device.RuntimePlatform == Device.UWP) { icos = icos - 20; }   // THERE IS SOMETHING SLIGHTLY WRONG WITH THE UWP CALCULATION, SO WE HAD TO REDUCE IT
+            int titleWidth = ScreenWidth - (GlobalAppStyles.DefaultIconWidth * amt) - (10 * amt);
+            if (Device.RuntimePlatform == Device.UWP) { titleWidth = titleWidth - 20; }   // THERE IS SOMETHING SLIGHTLY WRONG WITH THE UWP CALCULATION, SO WE HAD TO REDUCE IT
             // The title width is clamped to at least 100 so that narrow screens or a zero
             // ScreenWidth still leave a usable title.
-            icos = icos < 100 ? 100 : icos;
+            titleWidth = titleWidth < 100 ? 100 : titleWidth;
             if (PageTitle != null)
             {
-                PageTitle.WidthRequest = icos;
+                PageTitle.WidthRequest = titleWidth;
             }
-            return icos;
+            return titleWidth;
         }
 
         // =========================================================
@@ -581,7 +581,7 @@ namespace GarveVia
             // SetButtonWidth must have run first or the label gets too much width.
             int reservedWidth = ButtonWidth + 100;
             int labelWidth = ScreenWidth - reservedWidth - 20;
-            StackLayout styleSpectrumSL = new StackLayout
+            StackLayout settingsRowSL = new StackLayout
             {
                 Style = GlobalAppStyles.AllStyles["SettingsWidgetWrapper"],
                 Children = {
@@ -601,12 +601,12 @@ namespace GarveVia
                     }
                 }
             };
-            var switcher = (SwitchWrapper)styleSpectrumSL.Children[1];
+            var switcher = (SwitchWrapper)settingsRowSL.Children[1];
             switcher.Toggled += delegate (object s, ToggledEventArgs e) {
                 // The callback receives the setting number and 1 or 0 for the new switch state.
                 switcherActionMethod.Invoke(switcherActionParam, switcher.IsToggled ? 1 : 0);
             };
-            wrapperSL.Children.Add(styleSpectrumSL);
+            wrapperSL.Children.Add(settingsRowSL);
         }
         public static StackLayout BuildFormEntryBlock(StackLayout wrapper, string title, bool wireUpFocusEvent, View entryField)
         {
@@ -635,7 +635,7 @@ namespace GarveVia
             int availableWidth = ScreenWidth - 20;
             int reservedWidth = ButtonWidth + 100;
             int labelWidth = availableWidth - reservedWidth;
-            StackLayout styleSpectrumSL = new StackLayout
+            StackLayout settingsRowSL = new StackLayout
             {
                 Style = GlobalAppStyles.AllStyles["SettingsWidgetWrapper"],
                 Children = {
@@ -653,13 +653,13 @@ namespace GarveVia
                             }
                 }
             };
-            var btn = (Button)styleSpectrumSL.Children[1];
+            var btn = (Button)settingsRowSL.Children[1];
             btn.Clicked += delegate (object s, EventArgs e) {
                 // The button callback is always invoked with (0, 0). The shared delegate signature
                 // carries no data for buttons.
                 switcherActionMethod.Invoke(0, 0);
             };
-            wrapperSL.Children.Add(styleSpectrumSL);
+            wrapperSL.Children.Add(settingsRowSL);
         }
         public static int CheckForSwipe(double startX, double endX, double startY, double endY)
         {

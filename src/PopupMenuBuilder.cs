@@ -574,12 +574,12 @@ namespace GarveVia
                     // ClassId; progress for any other version is ignored here. A ClassId that
                     // fails to parse leaves 0, which matches no report unless a report carries ID
                     // 0.
-                    string webDocIDString = PopupLabelDownloadPercent.ClassId;
+                    string webDocVersionIDString = PopupLabelDownloadPercent.ClassId;
 
-                    int webDocIDSentToProgressBar = 0;
-                    int.TryParse(webDocIDString, out webDocIDSentToProgressBar );
+                    int webDocVersionIDSentToProgressBar = 0;
+                    int.TryParse(webDocVersionIDString, out webDocVersionIDSentToProgressBar );
                     
-                    if (args.WebDocVersionID == webDocIDSentToProgressBar)
+                    if (args.WebDocVersionID == webDocVersionIDSentToProgressBar)
                     {
                         double popupContextWidth = (PopupLabelDownloadPercent.Parent as AbsoluteLayout).Width;
                         // Width is the bar's share of the parent layout's laid-out width, rounded
@@ -618,7 +618,7 @@ namespace GarveVia
                                 // otherwise open the document at content ID 0.
                                 AppHelper.MenuPopUp.Hide();
 
-                                WebDocVersion WebDocVersion = GarveVia.Code.ManageContent.GetWebDocVersion(args.WebDocVersionID);
+                                WebDocVersion webDocVersion = GarveVia.Code.ManageContent.GetWebDocVersion(args.WebDocVersionID);
                                     
                                 int webDocContentID = 0;
                                 if (GarveVia.Code.ManageContent.WebDocVersionIDToDownload == args.WebDocVersionID)
@@ -631,7 +631,7 @@ namespace GarveVia
                                 GarveVia.Code.ManageContent.WebDocVersionIDToDownload = 0; // Reset variables
                                 GarveVia.Code.ManageContent.WebDocContentIDToDisplayAfterDownload = 0;
 
-                                Default.MainContent.Content = new DocumentViewer(WebDocVersion.ID, webDocContentID); // Render the doc
+                                Default.MainContent.Content = new DocumentViewer(webDocVersion.ID, webDocContentID); // Render the doc
                             }
                         }
                     }

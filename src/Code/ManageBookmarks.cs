@@ -125,7 +125,7 @@ namespace GarveVia.Code
 
     public static async Task<bool> AddOrEditBookmark(int webDocVersionID, int webDocContentID, string description)
     {
-      bool addedSuccefuly = false;
+      bool addedSuccessfully = false;
       try
       {
         if (string.IsNullOrEmpty(description))
@@ -143,7 +143,7 @@ namespace GarveVia.Code
         {
           PopupMenuBuilder.BuildGenericOKMenu(Lang.Warning_Bookmark1, Lang.Warning_Bookmark2);
           AppHelper.MenuPopUp.Show();
-          return addedSuccefuly;
+          return addedSuccessfully;
         }
 
         bool bookmarkExists = false;
@@ -203,8 +203,8 @@ namespace GarveVia.Code
           });
         }
 
-        addedSuccefuly = await WriteBookmarkFile();
-        if (addedSuccefuly)
+        addedSuccessfully = await WriteBookmarkFile();
+        if (addedSuccessfully)
         {
           ManageErrors.LogError(1, webDocVersionID.ToString() + "-" + webDocContentID.ToString(), null, typeof(ManageBookmarks).Name, "AddOrEditBookmark");
         }
@@ -214,7 +214,7 @@ namespace GarveVia.Code
         ManageErrors.LogError(4, "Problem adding or editing the bookmarks file.", ex, typeof(ManageBookmarks).Name, "AddOrEditBookmark");
       }
 
-      return addedSuccefuly;
+      return addedSuccessfully;
     }
 
     #endregion Add Edit Bookmarks
@@ -225,8 +225,8 @@ namespace GarveVia.Code
     {
       AppHelper.MenuPopUp.Hide();
       // Blocks the calling thread until the delete and file write finish.
-      bool deletedSucceful = Task.Run(() => DeleteBookmark(webDocContentID)).Result;
-      if (deletedSucceful)
+      bool deletedSuccessfully = Task.Run(() => DeleteBookmark(webDocContentID)).Result;
+      if (deletedSuccessfully)
       {
         Bookmarks.LoadContent();
       }
@@ -239,7 +239,7 @@ namespace GarveVia.Code
 
     public static async Task<bool> DeleteBookmark(int webDocContentID)
     {
-      bool deletedSuccesufly = false;
+      bool deletedSuccessfully = false;
       try
       {
         // If the bookmark exists, delete it
@@ -253,7 +253,7 @@ namespace GarveVia.Code
               break;
             }
           }
-          deletedSuccesufly = await WriteBookmarkFile();
+          deletedSuccessfully = await WriteBookmarkFile();
         }
       }
       catch (Exception ex)
@@ -261,7 +261,7 @@ namespace GarveVia.Code
         ManageErrors.LogError(4, "Problem deleting the bookmarks file.", ex, typeof(ManageBookmarks).Name, "DeleteBookmark");
       }
 
-      return deletedSuccesufly;
+      return deletedSuccessfully;
     }
 
     #endregion Delete Bookmark

@@ -663,8 +663,8 @@ namespace GarveVia.Code
 				ExistenceCheckResult folderResult = await folder.CheckExistsAsync(AppIO.StylesSubFolder);
 				IFolder stylesFolder = null;
 				if (folderResult == ExistenceCheckResult.NotFound || forceReplace) {
-					Setting settingStylesheetVersio = ManageSettings.GetSettingValue((int)SettingName.StyleSheetVersion);
-					string subFolder = settingStylesheetVersio.SettingValue == (int)StyleSheetVersionSelection.Alternative ? PublishedFiles.PCLResourceStyleAlternativeDir : PublishedFiles.PCLResourceStyleDefaultDir;
+					Setting stylesheetVersionSetting = ManageSettings.GetSettingValue((int)SettingName.StyleSheetVersion);
+					string subFolder = stylesheetVersionSetting.SettingValue == (int)StyleSheetVersionSelection.Alternative ? PublishedFiles.PCLResourceStyleAlternativeDir : PublishedFiles.PCLResourceStyleDefaultDir;
 					// ReplaceExisting empties the styles folder before copying, so files of the
 					// other style set do not remain.
 					stylesFolder = await folder.CreateFolderAsync(AppIO.StylesSubFolder, CreationCollisionOption.ReplaceExisting);
@@ -696,8 +696,8 @@ namespace GarveVia.Code
 				// Pages are only copied on a new app version; otherwise the stored copies are
 				// kept.
 				if (isNewVersion) {
-					List<string> welcomeFilesEN = new List<string>() { "welcome_en.html", "welcome_fr.html", "welcome_es.html", "welcome_ar.html", "welcome_de.html", "welcome_ja.html", "about_en.html", "about_fr.html", "about_es.html", "about_ar.html", "about_de.html", "about_ja.html", "termsconditions_en.html", "termsconditions_fr.html", "termsconditions_es.html", "termsconditions_ar.html", "termsconditions_de.html", "termsconditions_ja.html" };
-					foreach (string embeddedResourceHandle in welcomeFilesEN) {
+					List<string> htmlPageFiles = new List<string>() { "welcome_en.html", "welcome_fr.html", "welcome_es.html", "welcome_ar.html", "welcome_de.html", "welcome_ja.html", "about_en.html", "about_fr.html", "about_es.html", "about_ar.html", "about_de.html", "about_ja.html", "termsconditions_en.html", "termsconditions_fr.html", "termsconditions_es.html", "termsconditions_ar.html", "termsconditions_de.html", "termsconditions_ja.html" };
+					foreach (string embeddedResourceHandle in htmlPageFiles) {
 						string fileName = AppIO.FileNameFromEmbeddedResource(PublishedFiles.PCLResourcePrefix, embeddedResourceHandle);
 						byte[] res = AppIO.ReadResourceFile(null, fileName);
 						success = success & await AppIO.WriteFile(null, fileName, res);

@@ -91,8 +91,8 @@ namespace GarveVia.Code
                     await ManageBookmarks.CreateAndLoadBookmarksFile();
 
                     // Device details go in as a level 1 entry so they appear in the error log.
-                    AppError testDevInfo = ManageErrors.GetError(1, AppHelper.DevInfoPlatform + ":" + AppHelper.DevInfoVersion + ":" + AppHelper.DevInfoVersionNumber + ":" + AppHelper.ScreenWidth.ToString() + "," + AppHelper.ScreenHeight.ToString() + ":" + AppHelper.DevInfoIdiom + ":" + AppHelper.DevInfoModel, null, "DeviceInfo", "DeviceInfo");
-                    ManageErrors.TempErrors.Add(testDevInfo);
+                    AppError devInfo = ManageErrors.GetError(1, AppHelper.DevInfoPlatform + ":" + AppHelper.DevInfoVersion + ":" + AppHelper.DevInfoVersionNumber + ":" + AppHelper.ScreenWidth.ToString() + "," + AppHelper.ScreenHeight.ToString() + ":" + AppHelper.DevInfoIdiom + ":" + AppHelper.DevInfoModel, null, "DeviceInfo", "DeviceInfo");
+                    ManageErrors.TempErrors.Add(devInfo);
 
                     // The log is written only when no error file exists yet, so an existing file
                     // is not overwritten with the buffered entries.

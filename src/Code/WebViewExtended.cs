@@ -140,9 +140,9 @@ namespace GarveVia.Code
                 int order = GetParameter("OrderInChapter", "&", url);
                 int chap = -1;
                 int ord = 1;
-                foreach (ContentsItem thing in AppHelper.CurrentWebDocContents)
+                foreach (ContentsItem ci in AppHelper.CurrentWebDocContents)
                 {
-                    if (thing.IsChapter)
+                    if (ci.IsChapter)
                     {
                         chap++; ord = 1;
                     }
@@ -152,7 +152,7 @@ namespace GarveVia.Code
                     }
                     if (chapter == chap && order == ord)
                     {
-                        contentID = thing.ID;
+                        contentID = ci.ID;
                         break;
                     }
                 }

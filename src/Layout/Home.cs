@@ -129,26 +129,26 @@ namespace GarveVia.Layout
         {
             StackLayout li1 = null;
             // Holds the news list or the training list, depending on the type.
-            List<RENRELIAMenuView> allTrainings = null;
+            List<RENRELIAMenuView> fullList = null;
             string pageTitle = "";
             string navigation = "";
 
             if (wdt == WebDocType.News)
             {
-                allTrainings = AppHelper.ListNews;
+                fullList = AppHelper.ListNews;
                 pageTitle = Lang.Txt_News;
                 // The navigation target is the full type name of the list page to open.
                 navigation = "GarveVia.Layout.ListNews";
             }
             else if (wdt == WebDocType.Training)
             {
-                allTrainings = AppHelper.ListTraining;
+                fullList = AppHelper.ListTraining;
                 pageTitle = Lang.Txt_Training;
                 navigation = "GarveVia.Layout.ListTrainings";
             }
 
             // Check there are items
-            if (allTrainings != null && allTrainings.Count > maxListLength)
+            if (fullList != null && fullList.Count > maxListLength)
             {
                 li1 = new StackLayout { Style = GlobalAppStyles.AllStyles["ListItemWrapper"], Padding = 5 };
                 // With right-aligned text a right margin is added so the link lines up with the

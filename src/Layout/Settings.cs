@@ -78,8 +78,8 @@ namespace GarveVia.Layout
 			SettingsLanguageLayout = AppHelper.BuildFormEntryBlock(ViewContainer, sName, false, new Label(){Style = GlobalAppStyles.AllStyles["FeedbackType"], Text = labelText, TextColor = textColor });
 
 		
-			TapGestureRecognizer BackToTapGesture = new TapGestureRecognizer();
-			BackToTapGesture.Tapped += (s1,e1)=>
+			TapGestureRecognizer LanguageTapGesture = new TapGestureRecognizer();
+			LanguageTapGesture.Tapped += (s1,e1)=>
 			{
 
 				PopupMenuBuilder.BuildGenericListMenu(sName, LangHelper.Languages, SetSelectedLanguage, DoHighlightLanguageField);
@@ -89,7 +89,7 @@ namespace GarveVia.Layout
 
 			};
 
-			SettingsLanguageLayout.GestureRecognizers.Add(BackToTapGesture);
+			SettingsLanguageLayout.GestureRecognizers.Add(LanguageTapGesture);
 
 
 	
@@ -266,11 +266,11 @@ namespace GarveVia.Layout
 		protected int DeleteAllContentStart(int rand1, int rand2)
 		{
 
-			var doFalseAlarm = new FormattedString();
-			doFalseAlarm.Spans.Add(new Span() { Text = Lang.Delete_Content2 });
+			var deleteWarning = new FormattedString();
+			deleteWarning.Spans.Add(new Span() { Text = Lang.Delete_Content2 });
 			FormattedString doingThis = null;
 
-			PopupMenuBuilder.BuildGenericOKCancelMenu(Lang.Setting_8, doFalseAlarm, doingThis, DeleteAllContentContinue);
+			PopupMenuBuilder.BuildGenericOKCancelMenu(Lang.Setting_8, deleteWarning, doingThis, DeleteAllContentContinue);
 			AppHelper.MenuPopUp.Show();
 			return 0;
 		}
