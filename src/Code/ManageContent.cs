@@ -326,11 +326,11 @@ namespace GarveVia.Code
 			await Task.Run(() => AppIO.WriteFile(PublishedFiles.DownloadFileName, downloadedWebDocVersions));
 		}
 
-		//StrimPartiallyDownloadedDocuments-------------------------------------------------------
+		//TrimPartiallyDownloadedDocuments-------------------------------------------------------
 		//the downloadedItems file contains whatever was last downloaded.  If a download stopped half way,
 		//the item has no file version; such not totally downloaded documents are removed here, 
 		//and got again via 'LoadNewVersionsInBackground'.
-		public static async Task StrimPartiallyDownloadedDocuments() {
+		public static async Task TrimPartiallyDownloadedDocuments() {
 			try {
 				List<DownloadItem> downloadedWebDocVersions = await ReadDownloadListing();
 				if (downloadedWebDocVersions != null && downloadedWebDocVersions.Count > 0) {
@@ -348,7 +348,7 @@ namespace GarveVia.Code
 				}
 				await WriteDownloadListing(downloadedWebDocVersions);
 			}
-			catch (Exception exp) { ManageErrors.LogError(2, "Problem Strimming the partially downloaded documents", exp, typeof(ManageContent).Name, "StrimPartiallyDownloadedDocuments"); }
+			catch (Exception exp) { ManageErrors.LogError(2, "Problem trimming the partially downloaded documents", exp, typeof(ManageContent).Name, "TrimPartiallyDownloadedDocuments"); }
 		}
 
 		//CheckAndLoadNewDocumentsVersions
@@ -557,7 +557,7 @@ namespace GarveVia.Code
 				if (AppHelper.DownloadItems == null) AppHelper.DownloadItems = new List<DownloadItem>();
 				// The item is added with an empty file version and saved before the download, so
 				// an interrupted download shows as Partial and is later removed by
-				// StrimPartiallyDownloadedDocuments.
+				// TrimPartiallyDownloadedDocuments.
 				AppHelper.DownloadItems.Add(new DownloadItem(wdv.DocID, wdv.ID, ""));
 				//update immediately - we need to track incomplete downloads persisted in file
 				await Task.Run(() => WriteDownloadListing(AppHelper.DownloadItems));
@@ -932,7 +932,7 @@ namespace GarveVia.Code
 					if (success) {
 						// Versions that left the directory are dropped before updating, so no
 						// download is tried for a version the listing no longer holds.
-						await StrimDownloadListing();
+						await TrimDownloadListing();
 						if (doDownloadDocuments)
 							success = success & await LoadNewVersionsInBackground(AppHelper.ProgressReporter);
 					}
@@ -951,7 +951,7 @@ namespace GarveVia.Code
 			return success;
 		}
 
-		public static async Task StrimDownloadListing() {
+		public static async Task TrimDownloadListing() {
 			bool changed = false;
 			for (int i = 0; i < AppHelper.DownloadItems.Count; i++) {
 				// GetWebDocVersion returns a blank version with ID 0 when no match exists, so ID 0

@@ -54,7 +54,7 @@ namespace GarveVia.Code
                     AppHelper.SetButtonWidth();
 
                     //Added in 2018 to minimise problems with content that was being downloaded when the app closed
-                    await ManageContent.StrimPartiallyDownloadedDocuments();
+                    await ManageContent.TrimPartiallyDownloadedDocuments();
 
                     //Read the list of previously downloaded items from disk
                     AppHelper.DownloadItems = await ManageContent.ReadDownloadListing();
