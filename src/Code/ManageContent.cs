@@ -166,7 +166,6 @@ namespace GarveVia.Code
 		}
 		public static void ConvertDefaultWebDocsToRENRELIAMenuView () {
 			try {
-				DateTime startTime = DateTime.Now;
 				//this is the canned version of the directoryListing file
 				List<WebDoc> cannedWebDocs = new List<WebDoc>();
 				cannedWebDocs.Add(new WebDoc(1000011, WebDocType.Standard, "Sphere Handbook", 0, "sphere_favicon.png", new DateTime(2016, 11, 7), new DateTime(2017, 6, 9), 13, 118) { DocumentVersions = new List<WebDocVersion>() { new WebDocVersion(2000017, 1000011, 2, "Sphere Handbook", "Humanitarian Charter and Minimum Standards in Humanitarian Response.", "", "en",  new DateTime(2018, 11, 6), new DateTime(2016, 11, 7), new DateTime(2018, 11, 06)) { PublishedURL = "https://files.example/s/1000011_2000017.zip?dl=1", PublishedVersion = "5fc4f77f545", PublishedCount = 422, PublishedSize = 1386510 } } });
@@ -190,8 +189,6 @@ namespace GarveVia.Code
 					}
 				}
 				AppHelper.AllWebDocuments = cannedWebDocs;
-				DateTime dt = DateTime.Now;
-				TimeSpan elapsed = dt.Subtract(startTime);
 			}
 			catch (Exception exp) { ManageErrors.LogError(9, "Problem ConvertWebDocsToRENRELIAMenuView", exp, typeof(ManageContent).Name, "ConvertWebDocsToRENRELIAMenuView"); }
 		}

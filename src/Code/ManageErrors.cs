@@ -144,9 +144,9 @@ namespace GarveVia.Code
             for (int i = 0; i < errors.Count;)
             {
               var aErr = errors[i];
-              bool temp = await UploadError(aErr);
-              success &= temp;
-              if (temp)
+              bool uploaded = await UploadError(aErr);
+              success &= uploaded;
+              if (uploaded)
               {
                 // Decrementing i before the unconditional i++ keeps the index on the element that
                 // slid into the removed slot, so no entry is skipped.
@@ -196,8 +196,7 @@ namespace GarveVia.Code
       StringBuilder mName = StringStuff.StringToBase64Html(new StringBuilder(methodName));
       StringBuilder aDescript = StringStuff.StringToBase64Html(new StringBuilder(description));
       StringBuilder exString = StringStuff.StringToBase64Html(new StringBuilder(exceptionString));
-      string guid;
-      guid = AppHelper.DeviceGuid;
+      string guid = AppHelper.DeviceGuid;
 
       if (string.IsNullOrEmpty(guid))
       {

@@ -79,10 +79,9 @@ namespace GarveVia.Code
             {
               // Every item is sent even after a failure; only the failed ones are kept for next
               // time.
-              bool temp = success;
-              bool temp2 = await UploadFeedback(fi);
-              success = temp && temp2;
-              if (!temp2) failed.Add(fi);
+              bool uploaded = await UploadFeedback(fi);
+              success = success && uploaded;
+              if (!uploaded) failed.Add(fi);
             }
             // Feedback saved while the uploads ran was appended after the items read above, so
             // it is kept too.

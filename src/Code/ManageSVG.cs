@@ -34,7 +34,6 @@ namespace GarveVia.Code
         ///</summary>
         public static async Task LoadAllSVGImagesFromEmbeddedResourcesWrapper(List<string> resources)
         {
-            DateTime start = DateTime.Now;
             try
             {
                 if (resources != null)
@@ -48,9 +47,6 @@ namespace GarveVia.Code
             {
                 ManageErrors.LogError(5, "ManageSVG - LoadAllSVGImagesFromEmbeddedResourcesWrapper - Problem loading the SVG from the embedded resources for this list " + JsonConvert.SerializeObject(resources), ex, typeof(ManageSVG).Name, "LoadAllSVGImagesFromEmbeddedResourcesWrapper");
             }
-
-            DateTime end = DateTime.Now;
-            TimeSpan duration = DateTime.Now.Subtract(start);
         }
 
 
@@ -115,7 +111,6 @@ namespace GarveVia.Code
         /// </summary>
         public static void LoadAllSVGImages()
         {
-            DateTime start = DateTime.Now;
             try
             {
                 string svgResourceDir = PublishedFiles.PCLResourcePrefix + PublishedFiles.PCLResourceImagesDir;
@@ -209,9 +204,6 @@ namespace GarveVia.Code
             {
                 ManageErrors.LogError(5, "ManageSVG - LoadAllSVGImagesFromEmbeddedResources - Problem loading the SVG from the hard coded resources", ex, typeof(ManageSVG).Name, "LoadAllSVGImages");
             }
-
-            DateTime end = DateTime.Now;
-            TimeSpan duration = end.Subtract(start);
         }
 
 

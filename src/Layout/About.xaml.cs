@@ -23,8 +23,6 @@ namespace GarveVia.Layout
 
         public About()
         {
-            var assetPath = AppHelper.AssetPath;
-
             wve = new WebViewExtended
             {               
                 Margin = new Thickness(10, 0, 0, 0),

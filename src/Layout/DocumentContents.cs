@@ -235,7 +235,6 @@ namespace GarveVia.Layout
 			prevSectionID = 0;
 			nextSectionID = 0;
 			nextChapterID = 0;
-			int webDocVersionID = AppHelper.CurrentWebDocVersionID;
 
 			bool hasId = false;
 			foreach (var ci in AppHelper.CurrentWebDocContents)

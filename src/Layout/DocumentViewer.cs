@@ -124,7 +124,6 @@ namespace GarveVia.Layout {
                 if (!forceRefresh && AppHelper.CurrentWebDocVersionID == webDocVersionID && AppHelper.CurrentWebDocContents != null) {
                     success = true;
                 } else {
-                    string path = AppHelper.AssetPath;
                     IFolder osFolder = await PCLStorage.FileSystem.Current.LocalStorage.GetFolderAsync(AppIO.AppFolder);
                     IFolder docFolder = await osFolder.GetFolderAsync(webDocVersionID.ToString());
                     if (docFolder == null) {
@@ -157,7 +156,6 @@ namespace GarveVia.Layout {
                     success = true;
                 }
                 else {
-                    string path = AppHelper.AssetPath;
                     IFolder osFolder = await PCLStorage.FileSystem.Current.LocalStorage.GetFolderAsync(AppIO.AppFolder);
                     IFolder docFolder = await osFolder.GetFolderAsync(webDocVersionID.ToString());
                     if (docFolder == null) {
@@ -183,7 +181,6 @@ namespace GarveVia.Layout {
         public static async Task<string> GetFileContents(int webDocVersionID, int webDocContentID) {
             string fileContents = "";
             try {
-                string path = AppHelper.AssetPath;
                 IFolder osFolder = await PCLStorage.FileSystem.Current.LocalStorage.GetFolderAsync(AppIO.AppFolder);
                 IFolder docFolder = await osFolder.GetFolderAsync(webDocVersionID.ToString());
                 if (docFolder == null) {

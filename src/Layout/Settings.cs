@@ -268,9 +268,8 @@ namespace GarveVia.Layout
 
 			var deleteWarning = new FormattedString();
 			deleteWarning.Spans.Add(new Span() { Text = Lang.Delete_Content2 });
-			FormattedString doingThis = null;
 
-			PopupMenuBuilder.BuildGenericOKCancelMenu(Lang.Setting_8, deleteWarning, doingThis, DeleteAllContentContinue);
+			PopupMenuBuilder.BuildGenericOKCancelMenu(Lang.Setting_8, deleteWarning, null, DeleteAllContentContinue);
 			AppHelper.MenuPopUp.Show();
 			return 0;
 		}

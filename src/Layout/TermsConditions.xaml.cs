@@ -24,8 +24,6 @@ namespace GarveVia.Layout
 
         public TermsConditions()
         {
-            var assetPath = AppHelper.AssetPath;
-
             int buttonRequestHeight = 50;
 
             // For example, a screen height of 800 and a header of 60 give 800 - 60 - 50 - 20 =
