@@ -455,7 +455,7 @@ namespace GarveVia
         {
             // Setting 3 is the theme. A value of 1 selects the alternate image set by appending
             // "2" before the extension.
-            int currTheme = ManageSettings.GetSettingValue(3).SettingValue;
+            int currTheme = ManageSettings.GetSettingValue(SettingType.NightMode).SettingValue;
             string themeSuffix = currTheme == 1 ? "2" : "";
             string extension = String.IsNullOrEmpty(suffix) ? ".png" : "." + suffix;
             return prefix + themeSuffix + extension;

@@ -111,7 +111,7 @@ namespace GarveVia.Code
                         ChangeLanguage(isFirstLoad, s.SettingValue);
                         languageExists = true;
                     }
-                    else if (s.ID == 3)
+                    else if (s.ID == SettingType.NightMode)
                     {
 						// Set default colour scheme based on high-contrast setting of true/false.
 						if (s.SettingValue == 1)

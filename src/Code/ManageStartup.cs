@@ -128,7 +128,7 @@ namespace GarveVia.Code
 
                 // The view is reset to 0 before the first screen is chosen, whatever the listing
                 // result.
-                Default.CurrentView = 0;
+                Default.CurrentView = ViewController.Homepage;
 
                 if (success)
                 {

@@ -110,7 +110,7 @@ namespace GarveVia.Code
                 // Title and description widths come from the image width set here. Training and
                 // election rows swap the two, so the small pin sits beside the title while the
                 // description takes the full width.
-                int imw = 40;
+                int imw = (int)ViewSize.ThumbnailWidth;
                 //note imw value passed in below
                 int textw = AppHelper.GetViewWidth(0);
                 int descw = AppHelper.GetViewWidth(imw);

@@ -53,19 +53,19 @@ namespace GarveVia.Layout
                 menuList = AppHelper.ListResources;
                 // Each content type has its own on/off setting, and the value 1 means switched on.
                 // When it is off, the list is replaced by a message with a link to settings.
-                subscribed = ManageSettings.GetSettingValue(4).SettingValue == 1;
+                subscribed = ManageSettings.GetSettingValue(Settings.ShowResources).SettingValue == 1;
             }
             else if (documentListType == WebDocType.News)
             {
                 titleAddition = Lang.Txt_News;
                 menuList = AppHelper.ListNews;
-                subscribed = ManageSettings.GetSettingValue(5).SettingValue == 1;
+                subscribed = ManageSettings.GetSettingValue(Settings.ShowMotivationalContent).SettingValue == 1;
             }
             else if (documentListType == WebDocType.Training)
             {
                 titleAddition = Lang.Txt_Training;
                 menuList = AppHelper.ListTraining;
-                subscribed = ManageSettings.GetSettingValue(6).SettingValue == 1;
+                subscribed = ManageSettings.GetSettingValue(Settings.ShowTrainingContent).SettingValue == 1;
             }
             else if (documentListType == WebDocType.Survey)
             {
