@@ -984,7 +984,7 @@ namespace GarveVia.Code
 				if (entered) {
 					// Uploads need more than 10 seconds since the last one and more than 2 page
 					// accesses; otherwise nothing is sent and the call still reports success.
-					if (DateTime.Now.Subtract(LastUpload).TotalSeconds > (double)10 && NumPageAccess > 2) {
+					if (DateTime.Now.Subtract(LastUpload).TotalSeconds > 10 && NumPageAccess > 2) {
 						success = await ManageFeedback.UploadAllSavedFeedback();
 						success = success & await ManageErrors.UploadAllSavedErrors();
 						// Set after both uploads whatever their result, so a failed upload waits
