@@ -17,7 +17,7 @@ namespace GarveVia.Layout
 {
     /// <summary>
     /// This view shows almost nothing: its constructor always hands control back through
-    /// GarveVia.Default.ShowView.
+    /// Default.ShowView.
     /// </summary>
     public class Blank : BaseView
     {
