@@ -915,10 +915,10 @@ namespace GarveVia.Code
 			bool success = false;
 			bool entered = false;
 			try {
-				ManageErrors.IncrementNumIterationsCompleted(1);
+				ManageErrors.IncrementNumBackgroundRuns(1);
 				// The counter gates entry: only the call that takes it to 1 does the work, and only
 				// that call resets it, so an overlapping call does nothing and returns false.
-				entered = ManageErrors.IterationsCompleted == 1;
+				entered = ManageErrors.BackgroundRuns == 1;
 				if (entered) {
 					BackgroundDownloadsIsRunning = true;
 					if (showWhizzer)
@@ -940,7 +940,7 @@ namespace GarveVia.Code
 			}
 			finally {
 				if (entered) {
-					ManageErrors.ResetNumIterationsCompleted();
+					ManageErrors.ResetNumBackgroundRuns();
 					BackgroundDownloadsIsRunning = false;
 					AppHelper.LoadingHide();
 				}
@@ -977,10 +977,10 @@ namespace GarveVia.Code
 			bool success = false;
 			bool entered = false;
 			try {
-				ManageErrors.IncrementNumIterationsCompleted(1);
+				ManageErrors.IncrementNumBackgroundRuns(1);
 				// Shares the same counter as the downloads, so uploads are skipped while a
 				// download run holds it, and only the call that entered resets it.
-				entered = ManageErrors.IterationsCompleted == 1;
+				entered = ManageErrors.BackgroundRuns == 1;
 				if (entered) {
 					// Uploads need more than 10 seconds since the last one and more than 2 page
 					// accesses; otherwise nothing is sent and the call still reports success.
@@ -1000,7 +1000,7 @@ namespace GarveVia.Code
 				ManageErrors.LogError(6, "Problem with ManageBackgroundUploads", exp, typeof(ManageContent).Name, "ManageBackgroundUploads");
 			}
 			finally {
-				if (entered) ManageErrors.ResetNumIterationsCompleted();
+				if (entered) ManageErrors.ResetNumBackgroundRuns();
 			}
 			return success;
 		}

@@ -18,21 +18,21 @@ namespace GarveVia.Code
 
     public static List<AppError> TempErrors = new List<AppError>();
 
-    static List<int> NumIterationsCompleted = new List<int>(); 
+    static List<int> NumBackgroundRuns = new List<int>(); 
 
-    public static int IterationsCompleted
+    public static int BackgroundRuns
     {
       get
       {
-        int iterationsCompleted = 0;
-        lock (NumIterationsCompleted)
+        int backgroundRuns = 0;
+        lock (NumBackgroundRuns)
         {
-          if (NumIterationsCompleted != null && NumIterationsCompleted.Count > 0)
+          if (NumBackgroundRuns != null && NumBackgroundRuns.Count > 0)
           {
-            iterationsCompleted = NumIterationsCompleted[0];
+            backgroundRuns = NumBackgroundRuns[0];
           }
         }
-        return iterationsCompleted;
+        return backgroundRuns;
       }
     }
 
@@ -207,30 +207,30 @@ namespace GarveVia.Code
       return ae;
     }
 
-    public static void IncrementNumIterationsCompleted(int addition)
+    public static void IncrementNumBackgroundRuns(int addition)
     {
-      lock (NumIterationsCompleted)
+      lock (NumBackgroundRuns)
       {
-        if (NumIterationsCompleted.Count == 0)
+        if (NumBackgroundRuns.Count == 0)
         {
-          NumIterationsCompleted.Add(addition);
+          NumBackgroundRuns.Add(addition);
         }
         else
         {
-          int val = NumIterationsCompleted[0];
+          int val = NumBackgroundRuns[0];
           // The Interlocked call acts on a local copy, so the lock is what keeps concurrent
           // increments from being lost.
-          NumIterationsCompleted[0] = Interlocked.Add(ref val, addition);
+          NumBackgroundRuns[0] = Interlocked.Add(ref val, addition);
         }
       }
     }
 
-    public static void ResetNumIterationsCompleted()
+    public static void ResetNumBackgroundRuns()
     {
-      lock (NumIterationsCompleted)
+      lock (NumBackgroundRuns)
       {
         // The list is emptied in place, so every thread keeps locking the same object.
-        NumIterationsCompleted.Clear();
+        NumBackgroundRuns.Clear();
       }
     }
   }
